@@ -1,0 +1,6 @@
+namespace BrimeNex.Services;
+
+internal static class LicensePublicKey
+{
+    internal const string Pem = "";
+}
