@@ -15,9 +15,6 @@ namespace BrimeNex;
 
 public partial class MainWindow
 {
-    private string? _ausgewaehlteBewegung;
-    private string? _ausgewaehltesTempo;
-
     private static (string Evidence, bool Inferred) GetProductionArticulationEvidence(ScorePatchResult patch)
     {
         if (patch.Artikulationen.Count > 0)

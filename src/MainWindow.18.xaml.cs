@@ -11,12 +11,6 @@ namespace BrimeNex
 {
     public partial class MainWindow : Window
     {
-        private string _ausgewaehlteMusikrichtung;
-        private string _ausgewaehlteGroesse;
-        private string _ausgewaehlteBewegung;
-        private string _ausgewaehltesTempo;
-        private string _ausgewaehlteDichte;
-
         /// <summary>
         /// Builds the role list for one orchestra group from candidates that are already ranked.
         /// Each AddPlanItem call adds at most one item, so the call order sets the role order and

@@ -18,7 +18,8 @@ public partial class MainWindow
     {
         Hero,
         Motion,
-        Tempo
+        Tempo,
+        Density
     }
 
     private static void ApplyDecisionAtmosphere(Grid view, DecisionAtmosphere atmosphere)

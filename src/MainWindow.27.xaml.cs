@@ -129,6 +129,30 @@ namespace BrimeNex
         }
 
         /// <summary>
+        /// The report lines and theme brushes of one built analysis page, handed to its card
+        /// helpers.
+        /// </summary>
+        private struct AnalysisSnapshot
+        {
+            public List<string> lines;
+            public Brush muted;
+            public Brush panel;
+            public Brush line;
+        }
+
+        /// <summary>The articulations inferred so far for one patch.</summary>
+        private struct OrchestrationPreferenceState
+        {
+            public List<string> inferred;
+        }
+
+        /// <summary>The word set of one patch text.</summary>
+        private struct ScoreTokenSet
+        {
+            public HashSet<string> words;
+        }
+
+        /// <summary>
         /// The snapshot is passed by ref to avoid copying it. Only its lines are read here.
         /// </summary>
         private static string GetReportValue(string prefix, ref AnalysisSnapshot a)

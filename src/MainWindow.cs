@@ -19,14 +19,6 @@ namespace BrimeNex
 {
     public partial class MainWindow
     {
-        private TextBlock _libraryScanStatusText;
-        private ProgressBar _libraryScanProgress;
-        private bool _firstRunPreflightCompleted;
-        private bool _lastNeuindexScanSucceeded;
-        private const string CortexLabVersion = "MainWindow208";
-        private readonly List<string> _libraryScanRoots;
-        private string _lastNeuindexManifestPath;
-
         private async Task RunLibraryFullScanToSeparateIndexAsync()
         {
             // Reset first so every early return leaves the flag false.

@@ -506,37 +506,5 @@ namespace BrimeNex
             // same entry and the case-insensitive duplicate check treats them as one.
             return full.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
         }
-
-        /// <summary>
-        /// The path is normalized before the existence check and the duplicate check, so different
-        /// spellings of one folder collapse into a single entry. A folder that does not exist is
-        /// dropped silently and the panels are not refreshed. An existing duplicate is not saved
-        /// again, but the panels still refresh.
-        /// </summary>
-        private void AddLibraryScanRoot(string path)
-        {
-            string normalized = NormalizeLibraryScanRoot(path);
-            if (!Directory.Exists(normalized)) return;
-            if (!_libraryScanRoots.Contains(normalized, StringComparer.OrdinalIgnoreCase))
-            {
-                _libraryScanRoots.Add(normalized);
-                SaveLibraryScanRoots();
-            }
-            RefreshLibraryScanRootsPanel();
-            RefreshLibraryDriveSelectionPanel();
-        }
-
-        /// <summary>
-        /// Unlike adding, removal compares the given string as is, with only case ignored, so it
-        /// must be passed an entry exactly as stored. RemoveAll clears every match, and the list is
-        /// saved and the panels refreshed even when nothing matched.
-        /// </summary>
-        private void RemoveLibraryScanRoot(string path)
-        {
-            _libraryScanRoots.RemoveAll(x => x.Equals(path, StringComparison.OrdinalIgnoreCase));
-            SaveLibraryScanRoots();
-            RefreshLibraryScanRootsPanel();
-            RefreshLibraryDriveSelectionPanel();
-        }
     }
 }

@@ -43,9 +43,6 @@ public partial class MainWindow : Window
     private bool _firstRunPreflightCompleted;
     private bool _lastNeuindexScanSucceeded;
     private bool _firstRunTuvPassed;
-    private Grid _cinematicIntroView;
-    private MediaElement _cinematicIntroAudio;
-    private bool _cinematicIntroFinished;
     private bool _genreFullTestRunning;
     private bool _genreFullTestAbortRequested;
     private bool _suppressOrchestrationUiDuringBatch;
