@@ -87,6 +87,15 @@ public partial class MainWindow
         }
     }
 
+    /// <summary>
+    /// Adds an inferred articulation label unless the list already holds it in any case.
+    /// </summary>
+    private static void AddInferredArticulationIfMissing(List<string> inferred, string value)
+    {
+        var state = new OrchestrationPreferenceState { inferred = inferred };
+        AddUniqueText(value, ref state);
+    }
+
     private static string BuildProductionArticulationText(ScorePatchResult patch)
     {
         if (patch.Artikulationen.Count > 0)

@@ -405,5 +405,29 @@ namespace BrimeNex
             // page, even with no roles.
             return BuildPdfDocument(pages);
         }
+
+        /// <summary>
+        /// Asks where to save, builds the consultation PDF from the plan and the direction and
+        /// role choices of the advice page, checks it and writes it. Returns the chosen path, or
+        /// null when the dialog was cancelled; a failed check or write throws.
+        /// </summary>
+        private string? SaveConsultationPdf(Dictionary<string, List<OrchestrationPlanItem>> plan, List<ScorePatchResult> allPatches)
+        {
+            var dialog = new SaveFileDialog
+            {
+                Title = AiAdviceUi("BrimeNex – grafische Beratung als PDF speichern"),
+                Filter = AiAdviceUi("PDF-Dokument (*.pdf)|*.pdf"),
+                DefaultExt = ".pdf",
+                AddExtension = true,
+                FileName = "BrimeNex_KI-Beratung.pdf"
+            };
+            if (dialog.ShowDialog(this) != true)
+                return null;
+
+            byte[] pdf = BuildConsultationPdf(plan, allPatches, _aiRecommendationChosenPatchIds, _aiRecommendationDirection);
+            ValidateGeneratedPdf(pdf);
+            File.WriteAllBytes(dialog.FileName, pdf);
+            return dialog.FileName;
+        }
     }
 }

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Media;
 
 namespace BrimeNex
 {
@@ -85,6 +87,379 @@ namespace BrimeNex
                 "DEINE ORCHESTRIERUNG IST BEREIT." => language switch { "en" => "YOUR ORCHESTRATION IS READY.", "fr" => "VOTRE ORCHESTRATION EST PRÊTE.", "es" => "TU ORQUESTACIÓN ESTÁ LISTA.", "it" => "LA TUA ORCHESTRAZIONE È PRONTA.", _ => german },
                 _ => german,
             };
+        }
+
+        /// <summary>
+        /// Builds the tab „KI-BERATUNG“ from the stored plan and patches: the musical advice, the
+        /// choice of a direction, one card per role with the CORTEX first choice and an
+        /// alternative from the user's libraries, and at the end the PDF. Direction and choices
+        /// are kept in _aiRecommendationDirection and _aiRecommendationChosenPatchIds, so a rebuild
+        /// in another language shows them again.
+        /// </summary>
+        private void BuildRecommendationResultPage(
+            Dictionary<string, List<OrchestrationPlanItem>> plan,
+            List<ScorePatchResult> patches)
+        {
+            Brush cyan = new SolidColorBrush(Color.FromRgb(0, 174, 239));
+            Brush green = new SolidColorBrush(Color.FromRgb(111, 205, 145));
+            Brush gold = new SolidColorBrush(Color.FromRgb(218, 170, 52));
+            Brush muted = new SolidColorBrush(Color.FromRgb(160, 174, 183));
+            int roleCount = plan.Values.Sum(x => x.Count);
+            var choices = new List<AdviceCardChoice>();
+
+            TextBlock Heading(string text, Brush accent) => new TextBlock
+            {
+                Text = text,
+                Foreground = accent,
+                FontSize = 13,
+                FontWeight = FontWeights.Bold,
+                Margin = new Thickness(0, 18, 0, 6),
+                TextWrapping = TextWrapping.Wrap
+            };
+
+            TextBlock Paragraph(string text, Brush foreground, double size = 12.5) => new TextBlock
+            {
+                Text = text,
+                Foreground = foreground,
+                FontSize = size,
+                LineHeight = size + 6,
+                TextWrapping = TextWrapping.Wrap,
+                Margin = new Thickness(0, 0, 0, 6)
+            };
+
+            Button AdviceButton(string text, Brush border) => new Button
+            {
+                Content = text,
+                Padding = new Thickness(14, 8, 14, 8),
+                Margin = new Thickness(0, 10, 10, 0),
+                HorizontalAlignment = HorizontalAlignment.Left,
+                Foreground = Brushes.White,
+                Background = new SolidColorBrush(Color.FromRgb(18, 37, 46)),
+                BorderBrush = border,
+                Cursor = System.Windows.Input.Cursors.Hand
+            };
+
+            var page = new StackPanel { Margin = new Thickness(4, 0, 4, 24) };
+
+            // Header: title in the result page's brand style, then the intro.
+            page.Children.Add(new TextBlock { Text = AiAdviceUi("●  INTERAKTIVE BERATUNG"), Foreground = green, FontSize = 11, FontWeight = FontWeights.Bold });
+            var title = new TextBlock { Foreground = Brushes.DeepSkyBlue, FontSize = 22, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 4, 0, 6) };
+            title.Inlines.Add(new Run("OrchaStra"));
+            title.Inlines.Add(new Run("IQ") { Foreground = new SolidColorBrush(Color.FromRgb(255, 153, 0)) });
+            title.Inlines.Add(new Run(AiAdviceUi(" / KI-EMPFEHLUNG")));
+            page.Children.Add(title);
+            page.Children.Add(Paragraph(AiAdviceUi("CORTEX liefert die belastbare Vorauswahl. Hier entscheidest du, welche Richtung und welche konkreten Klangfarben du wirklich übernehmen möchtest."), Brushes.LightGray, 13));
+
+            // Decision summary: caption, state sentence, chosen direction and the role counter.
+            var summaryGrid = new Grid();
+            summaryGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            summaryGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            var summaryText = new StackPanel();
+            summaryText.Children.Add(new TextBlock { Text = AiAdviceUi("Eigene Klangentscheidung"), Foreground = gold, FontSize = 10.5, FontWeight = FontWeights.Bold });
+            var summaryState = new TextBlock { Foreground = Brushes.White, FontSize = 14, FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 4, 0, 2), TextWrapping = TextWrapping.Wrap };
+            var summaryDirection = new TextBlock { Foreground = muted, FontSize = 11.5, TextWrapping = TextWrapping.Wrap };
+            summaryText.Children.Add(summaryState);
+            summaryText.Children.Add(summaryDirection);
+            summaryGrid.Children.Add(summaryText);
+            var counter = new StackPanel { Margin = new Thickness(16, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+            var counterValue = new TextBlock { Foreground = cyan, FontSize = 24, FontWeight = FontWeights.Bold, HorizontalAlignment = HorizontalAlignment.Right };
+            counter.Children.Add(counterValue);
+            counter.Children.Add(new TextBlock { Text = AiAdviceUi("ROLLEN ENTSCHIEDEN"), Foreground = muted, FontSize = 9.5, FontWeight = FontWeights.Bold, HorizontalAlignment = HorizontalAlignment.Right });
+            Grid.SetColumn(counter, 1);
+            summaryGrid.Children.Add(counter);
+            page.Children.Add(new Border
+            {
+                Background = new SolidColorBrush(Color.FromRgb(24, 22, 17)),
+                BorderBrush = new SolidColorBrush(Color.FromRgb(94, 76, 31)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(9),
+                Padding = new Thickness(16, 12, 16, 12),
+                Margin = new Thickness(0, 8, 0, 4),
+                Child = summaryGrid
+            });
+
+            var finalState = new TextBlock { Foreground = Brushes.White, FontSize = 13, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 6, 0, 0) };
+
+            string DecisionText()
+            {
+                int decided = _aiRecommendationChosenPatchIds.Count;
+                if (decided == 0)
+                    return AiAdviceUi("Noch keine persönliche Klangentscheidung bestätigt.");
+
+                bool allFirst = choices.Count > 0 && choices.All(c =>
+                    _aiRecommendationChosenPatchIds.TryGetValue(c.SelectionKey, out int id) &&
+                    id == c.Item.Recommendation.Patch.PatchID);
+                if (decided >= roleCount && allFirst)
+                    return decided + AiAdviceUi(" von ") + roleCount + " – " + AiAdviceUi("alle CORTEX-Erstwahlen übernommen.");
+                if (decided >= roleCount)
+                    return roleCount + " " + AiAdviceUi("Rollen festgelegt.");
+                return decided + AiAdviceUi(" von ") + roleCount + " " + AiAdviceUi("Rollen individuell entschieden.");
+            }
+
+            // Called by every card choice and direction change; it only reads the stored state.
+            void RefreshSummary()
+            {
+                summaryState.Text = DecisionText();
+                summaryDirection.Text = string.IsNullOrWhiteSpace(_aiRecommendationDirection)
+                    ? string.Empty
+                    : AiAdviceUi("Richtung: ") + AiAdviceUi(_aiRecommendationDirection);
+                counterValue.Text = _aiRecommendationChosenPatchIds.Count + " / " + roleCount;
+                finalState.Text = _aiRecommendationChosenPatchIds.Count == 0
+                    ? AiAdviceUi("Keine konkrete Patch-Auswahl festgelegt.")
+                    : DecisionText();
+            }
+
+            // The musical advice for the whole plan.
+            page.Children.Add(Heading(AiAdviceUi("MEINE MUSIKALISCHE EMPFEHLUNG"), cyan));
+            page.Children.Add(new Border
+            {
+                Background = new SolidColorBrush(Color.FromRgb(15, 22, 27)),
+                BorderBrush = new SolidColorBrush(Color.FromRgb(33, 93, 117)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(9),
+                Padding = new Thickness(16, 12, 16, 8),
+                Child = Paragraph(LocalizedMusicalConsultingText(plan), Brushes.WhiteSmoke, 13)
+            });
+
+            // 1. Direction: one button per direction; the advice box below follows the choice.
+            page.Children.Add(Heading(AiAdviceUi("1. WOHIN MÖCHTEST DU DEINE ORCHESTRIERUNG ENTWICKELN?"), gold));
+            page.Children.Add(Paragraph(AiAdviceUi("Wähle eine Richtung. Die CORTEX-Auswahl bleibt deine Ausgangsbasis – die Beratung interpretiert sie musikalisch neu."), Brushes.LightGray));
+            var directionButtons = new WrapPanel();
+            var directionTitle = new TextBlock { Foreground = gold, FontSize = 12, FontWeight = FontWeights.Bold, TextWrapping = TextWrapping.Wrap };
+            var directionAdvice = new TextBlock { Foreground = Brushes.WhiteSmoke, FontSize = 12.5, LineHeight = 19, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 4, 0, 0) };
+
+            void ShowDirection()
+            {
+                bool chosen = !string.IsNullOrWhiteSpace(_aiRecommendationDirection);
+                directionTitle.Text = chosen ? AiAdviceUi("Musikalische Richtung: ") + AiAdviceUi(_aiRecommendationDirection) : string.Empty;
+                directionTitle.Visibility = chosen ? Visibility.Visible : Visibility.Collapsed;
+                directionAdvice.Text = chosen
+                    ? LocalizedDirectionAdvice(_aiRecommendationDirection)
+                    : AiAdviceUi("Wähle eine Richtung – der BrimeNex zeigt dir sofort, wie der bestehende Plan musikalisch weitergeführt werden könnte.");
+                foreach (Button button in directionButtons.Children.OfType<Button>())
+                {
+                    bool selected = string.Equals(button.Tag as string, _aiRecommendationDirection, StringComparison.Ordinal);
+                    button.BorderBrush = selected ? gold : new SolidColorBrush(Color.FromRgb(94, 76, 31));
+                    button.BorderThickness = new Thickness(selected ? 2 : 1);
+                    button.FontWeight = selected ? FontWeights.Bold : FontWeights.Normal;
+                }
+            }
+
+            // The German labels are the keys of the advice texts and of the PDF.
+            foreach (string direction in new[] { "Dunkler", "Größer", "Aggressiver", "Emotionaler", "Reduzierter", "Andere Klangfarbe" })
+            {
+                Button directionButton = AdviceButton(AiAdviceUi(direction), gold);
+                directionButton.Tag = direction;
+                directionButton.Click += (_, _) =>
+                {
+                    _aiRecommendationDirection = direction;
+                    ShowDirection();
+                    RefreshSummary();
+                };
+                directionButtons.Children.Add(directionButton);
+            }
+            page.Children.Add(directionButtons);
+            var directionPanel = new StackPanel();
+            directionPanel.Children.Add(directionTitle);
+            directionPanel.Children.Add(directionAdvice);
+            page.Children.Add(new Border
+            {
+                Background = new SolidColorBrush(Color.FromRgb(24, 22, 17)),
+                BorderBrush = new SolidColorBrush(Color.FromRgb(94, 76, 31)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(9),
+                Padding = new Thickness(16, 12, 16, 12),
+                Margin = new Thickness(0, 12, 0, 0),
+                Child = directionPanel
+            });
+            ShowDirection();
+
+            // 2. Instrumentation: per group one card per role.
+            page.Children.Add(Heading(AiAdviceUi("2. DEINE ORCHESTERBESETZUNG"), cyan));
+            page.Children.Add(Paragraph(
+                AiAdviceUi("Für jede musikalische Rolle zeigt dir CORTEX seine stärkste Empfehlung – mit einer passenden Alternative aus deinem Bestand.") + " " +
+                AiAdviceUi("Du kannst einzelne Rollen entscheiden oder alle CORTEX-Erstwahlen auf einmal übernehmen."),
+                Brushes.LightGray));
+            Button allFirstButton = AdviceButton(AiAdviceUi("ALLE ERSTWAHLEN"), cyan);
+            allFirstButton.Margin = new Thickness(0, 4, 0, 6);
+            page.Children.Add(allFirstButton);
+
+            foreach (var group in plan)
+            {
+                if (group.Value.Count == 0)
+                    continue;
+
+                page.Children.Add(new TextBlock { Text = AiAdviceUi(group.Key.ToUpperInvariant()), Foreground = Brushes.White, FontSize = 12, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 14, 0, 6) });
+
+                foreach (OrchestrationPlanItem item in group.Value)
+                {
+                    OrchestraPatchRecommendation? alternative = FindServiceAlternative(group.Key, item, patches);
+
+                    // The key has the form the PDF reads: "group|role".
+                    var choice = new AdviceCardChoice
+                    {
+                        Owner = this,
+                        WorkingSelection = _aiRecommendationChosenPatchIds,
+                        Cyan = cyan,
+                        Green = green,
+                        Gold = gold,
+                        RefreshSummary = RefreshSummary,
+                        Item = item,
+                        SelectionKey = group.Key + "|" + item.Role
+                    };
+
+                    var cardStack = new StackPanel();
+                    var cardHeader = new Grid { Margin = new Thickness(0, 0, 0, 10) };
+                    cardHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                    cardHeader.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                    cardHeader.Children.Add(new TextBlock { Text = AiAdviceRole(item.Role), Foreground = Brushes.White, FontSize = 15, FontWeight = FontWeights.SemiBold, TextWrapping = TextWrapping.Wrap });
+                    choice.CardState = new TextBlock { Text = AiAdviceUi("NOCH OFFEN"), Foreground = muted, FontSize = 10.5, FontWeight = FontWeights.Bold, VerticalAlignment = VerticalAlignment.Center };
+                    Grid.SetColumn(choice.CardState, 1);
+                    cardHeader.Children.Add(choice.CardState);
+                    cardStack.Children.Add(cardHeader);
+
+                    var options = new Grid();
+                    options.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                    options.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10) });
+                    options.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+
+                    var firstStack = new StackPanel();
+                    firstStack.Children.Add(new TextBlock { Text = AiAdviceUi("CORTEX EMPFIEHLT"), Foreground = cyan, FontSize = 10, FontWeight = FontWeights.Bold });
+                    firstStack.Children.Add(new TextBlock { Text = item.Recommendation.Patch.PatchName, Foreground = Brushes.White, FontSize = 13.5, FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 4, 0, 2), TextWrapping = TextWrapping.Wrap });
+                    firstStack.Children.Add(new TextBlock { Text = item.Recommendation.Patch.LibraryName, Foreground = green, FontSize = 11.5, TextWrapping = TextWrapping.Wrap });
+                    firstStack.Children.Add(new TextBlock { Text = LocalizedServiceReason(group.Key, item), Foreground = Brushes.LightGray, FontSize = 11, Margin = new Thickness(0, 6, 0, 0), TextWrapping = TextWrapping.Wrap });
+                    choice.ChooseFirst = AdviceButton(AiAdviceUi("DIESE EMPFEHLUNG ÜBERNEHMEN"), cyan);
+                    choice.ChooseFirst.Click += choice.ChooseFirst_Click;
+                    firstStack.Children.Add(choice.ChooseFirst);
+                    choice.FirstChoicePanel = new Border
+                    {
+                        Background = new SolidColorBrush(Color.FromRgb(13, 22, 27)),
+                        BorderBrush = new SolidColorBrush(Color.FromRgb(42, 78, 92)),
+                        BorderThickness = new Thickness(1),
+                        CornerRadius = new CornerRadius(8),
+                        Padding = new Thickness(12),
+                        Child = firstStack
+                    };
+                    options.Children.Add(choice.FirstChoicePanel);
+
+                    var alternativeStack = new StackPanel();
+                    alternativeStack.Children.Add(new TextBlock { Text = AiAdviceUi("ANDERE KLANGFARBE AUS DEINEM BESTAND"), Foreground = gold, FontSize = 10, FontWeight = FontWeights.Bold });
+                    if (alternative == null)
+                    {
+                        alternativeStack.Children.Add(new TextBlock { Text = AiAdviceUi("Keine belastbare Alternative im erfassten Bestand gefunden."), Foreground = muted, FontSize = 11.5, Margin = new Thickness(0, 6, 0, 0), TextWrapping = TextWrapping.Wrap });
+                    }
+                    else
+                    {
+                        alternativeStack.Children.Add(new TextBlock { Text = alternative.Patch.PatchName, Foreground = Brushes.White, FontSize = 13.5, FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 4, 0, 2), TextWrapping = TextWrapping.Wrap });
+                        alternativeStack.Children.Add(new TextBlock { Text = alternative.Patch.LibraryName, Foreground = green, FontSize = 11.5, TextWrapping = TextWrapping.Wrap });
+                        alternativeStack.Children.Add(new TextBlock { Text = LocalizedAlternativeReason(item, alternative), Foreground = Brushes.LightGray, FontSize = 11, Margin = new Thickness(0, 6, 0, 0), TextWrapping = TextWrapping.Wrap });
+                        choice.ChooseAlternative = AdviceButton(AiAdviceUi("ANDERE KLANGFARBE WÄHLEN"), gold);
+                        choice.ChooseAlternative.Click += (_, _) => choice.ChooseAlternativeRecommendation(alternative);
+                        alternativeStack.Children.Add(choice.ChooseAlternative);
+                    }
+                    var alternativeBorder = new Border
+                    {
+                        Background = new SolidColorBrush(Color.FromRgb(22, 20, 15)),
+                        BorderBrush = new SolidColorBrush(Color.FromRgb(94, 76, 31)),
+                        BorderThickness = new Thickness(1),
+                        CornerRadius = new CornerRadius(8),
+                        Padding = new Thickness(12),
+                        Child = alternativeStack
+                    };
+                    // Only a real alternative is a choice whose frame the card marks.
+                    if (alternative != null)
+                        choice.AlternativePanel = alternativeBorder;
+                    Grid.SetColumn(alternativeBorder, 2);
+                    options.Children.Add(alternativeBorder);
+                    cardStack.Children.Add(options);
+
+                    choice.Card = new Border
+                    {
+                        Background = new SolidColorBrush(Color.FromRgb(16, 21, 25)),
+                        BorderBrush = new SolidColorBrush(Color.FromRgb(47, 58, 65)),
+                        BorderThickness = new Thickness(1),
+                        CornerRadius = new CornerRadius(10),
+                        Padding = new Thickness(14),
+                        Margin = new Thickness(0, 0, 0, 10),
+                        Child = cardStack
+                    };
+                    page.Children.Add(choice.Card);
+                    choices.Add(choice);
+
+                    // A choice made before a rebuild is shown again on its card.
+                    if (_aiRecommendationChosenPatchIds.TryGetValue(choice.SelectionKey, out int chosenId))
+                    {
+                        if (chosenId == item.Recommendation.Patch.PatchID)
+                            choice.ChooseFirst_Click(choice.ChooseFirst, new RoutedEventArgs());
+                        else if (alternative != null && chosenId == alternative.Patch.PatchID)
+                            choice.ChooseAlternativeRecommendation(alternative);
+                    }
+                }
+            }
+
+            allFirstButton.Click += (sender, e) =>
+            {
+                foreach (AdviceCardChoice choice in choices)
+                    choice.ChooseFirst_Click(sender, e);
+            };
+
+            // Closing: accept the advice, then the way to the PDF appears.
+            var acceptButton = AdviceButton(AiAdviceUi("BERATUNG ÜBERNEHMEN   →"), green);
+            var backButton = AdviceButton(AiAdviceUi("ZUR ANALYSE"), Brushes.Gray);
+            backButton.Click += (_, _) => _resultTabs.SelectedIndex = 0;
+            var closingButtons = new WrapPanel { Margin = new Thickness(0, 12, 0, 0) };
+            closingButtons.Children.Add(acceptButton);
+            closingButtons.Children.Add(backButton);
+            page.Children.Add(closingButtons);
+
+            var pdfStatus = new TextBlock { Foreground = green, FontSize = 11.5, Margin = new Thickness(0, 8, 0, 0), TextWrapping = TextWrapping.Wrap };
+            var pdfButton = AdviceButton(AiAdviceUi("✓  BERATUNG ALS PDF SPEICHERN"), green);
+            pdfButton.Click += (_, _) =>
+            {
+                try
+                {
+                    string? path = SaveConsultationPdf(plan, patches);
+                    if (path == null)
+                        return;
+
+                    pdfButton.Content = AiAdviceUi("✓  PDF-BERATUNG GESPEICHERT");
+                    pdfStatus.Text = AiAdviceUi("✓ Grafische PDF-Beratung gespeichert: ") + path;
+                }
+                catch (Exception ex)
+                {
+                    // A failed check or write is reported; the page stays as it is.
+                    MessageBox.Show(this, ex.Message, AiAdviceUi("Beratung als PDF speichern"), MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
+            };
+
+            var finalStack = new StackPanel();
+            finalStack.Children.Add(new TextBlock { Text = AiAdviceUi("DEINE ORCHESTRIERUNG IST BEREIT."), Foreground = Brushes.White, FontSize = 18, FontWeight = FontWeights.Bold, TextWrapping = TextWrapping.Wrap });
+            finalStack.Children.Add(finalState);
+            finalStack.Children.Add(new TextBlock { Text = AiAdviceUi("Ziellinie: Deine persönliche, grafisch aufbereitete Beratung als PDF speichern"), Foreground = muted, FontSize = 12, Margin = new Thickness(0, 12, 0, 0), TextWrapping = TextWrapping.Wrap });
+            finalStack.Children.Add(pdfButton);
+            finalStack.Children.Add(pdfStatus);
+            var finalSection = new Border
+            {
+                Background = new SolidColorBrush(Color.FromRgb(14, 26, 21)),
+                BorderBrush = green,
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(10),
+                Padding = new Thickness(18),
+                Margin = new Thickness(0, 16, 0, 0),
+                Visibility = Visibility.Collapsed,
+                Child = finalStack
+            };
+            page.Children.Add(finalSection);
+
+            acceptButton.Click += (_, _) =>
+            {
+                acceptButton.Content = AiAdviceUi("✓ BERATUNG ÜBERNOMMEN");
+                finalSection.Visibility = Visibility.Visible;
+                finalSection.BringIntoView();
+            };
+
+            RefreshSummary();
+            _recommendationResultTab.Content = WrapAnalysisTab(page);
         }
     }
 }

@@ -524,6 +524,9 @@ ORDER BY
                 WriteCrashTrace("LoadScoredPatches: LoadOrchestraScoringAttributes START.");
 
                 LoadOrchestraScoringAttributes(connection, results);
+                // The F9 test matrix reports how many attributes this run sorted into the scoring
+                // categories.
+                _lastAttributeCount = results.Sum(p => p.Instrumente.Count + p.Funktionen.Count + p.Artikulationen.Count + p.Besetzungen.Count);
 
                 WriteCrashTrace("LoadScoredPatches: LoadOrchestraScoringAttributes ENDE.");
 

@@ -1171,6 +1171,8 @@ StringBuilder output)
                     : gesamtScore >= 60
                     ? "PRÜFEN"
                     : "UNAUSGEWOGEN";
+            // The F9 test matrix reports this verdict as the run's readable result.
+            _lastHumanSuccessText = $"{urteil} ({gesamtScore}/100)";
 
             output.AppendLine();
             output.AppendLine("GESAMTPLAN-PLAUSIBILITÄT");

@@ -794,6 +794,20 @@ namespace BrimeNex
             }
 
             return result;
+
+            // Each role goes through the shared role picker with this group's candidates, its plan
+            // so far and the library usage of the groups planned before it.
+            void AddPlanItem(
+                string role,
+                Dictionary<string, int> positiveWeights,
+                Dictionary<string, int> negativeWeights,
+                bool requireSustainedInSlowFlowingProfile = false,
+                bool rejectClearlyShortInSlowFlowingProfile = false,
+                bool allowDuplicateInstruments = false,
+                bool preferNewInstruments = false) =>
+                AddOrchestrationRole(gruppe, ranked, result, globalLibraryUsage, role, positiveWeights, negativeWeights,
+                    requireSustainedInSlowFlowingProfile, rejectClearlyShortInSlowFlowingProfile,
+                    allowDuplicateInstruments, preferNewInstruments);
         }
 
         /// <summary>

@@ -199,6 +199,12 @@ public partial class MainWindow : Window
                 labels[2] + " " + TranslateGermanCategory(_ausgewaehlteGroesse) + "   •   " +
                 labels[3] + " " + TranslateGermanCategory(_ausgewaehlteBewegung);
     }
+    /// <summary>
+    /// A stored German selection value in the selected language, the same way the motion page
+    /// translates its summary.
+    /// </summary>
+    private string TranslateGermanCategory(string value) => TranslateSel(value, MoodLanguage);
+
     private void RefreshDensityLanguage()
     {
         if (DensityView is null) return;
@@ -417,6 +423,12 @@ public partial class MainWindow : Window
         if (_recommendationResultTab is not null)
             _recommendationResultTab.Header = ResultUiText("KI-BERATUNG");
     }
+    /// <summary>
+    /// The re-render of the modern size page that a language change queues; it redraws the page
+    /// only while it is still visible when the queued call runs.
+    /// </summary>
+    private Action go => RefreshModernViewAfterLanguageChange;
+
     /// <summary>
     /// The plain tempo and density pages are refreshed at once. The result pages are queued at
     /// Background priority, so they run after the current selection change and layout work.

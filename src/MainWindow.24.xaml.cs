@@ -100,7 +100,7 @@ namespace BrimeNex
             };
             content.Children.Add(new TextBlock
             {
-                Text = localized.Orchestration,
+                Text = localized.Character,
                 FontSize = 13,
                 FontWeight = FontWeights.SemiBold,
                 Foreground = Brushes.DeepSkyBlue,
@@ -116,7 +116,7 @@ namespace BrimeNex
             });
             content.Children.Add(new TextBlock
             {
-                Text = localized.Focus,
+                Text = localized.Learn,
                 FontSize = 13,
                 Foreground = Brushes.LightGray,
                 TextWrapping = TextWrapping.Wrap,
@@ -368,6 +368,90 @@ namespace BrimeNex
                 _professionalOwnPathCard.BorderBrush = ownSelected ? selectedBrush : normalBrush;
                 _professionalOwnPathCard.BorderThickness = ownSelected ? new Thickness(2) : new Thickness(1);
             }
+        }
+
+        /// <summary>
+        /// Tile under Assets/Tiles for the hero strip of the reference cards: the tile of the chosen
+        /// music direction, as the result theme picks it, and the action tile for any other.
+        /// </summary>
+        private string GetProfessionalReferenceHeroAsset()
+        {
+            var direction = (_ausgewaehlteMusikrichtung ?? string.Empty).Trim().ToLowerInvariant();
+            return direction is "drama" or "historisch" or "mystery" or "documentary" or "fantasy"
+                ? direction + ".jpg"
+                : "action.jpg";
+        }
+
+        /// <summary>
+        /// Reference page for the chosen direction: one card per reference of its list, then the
+        /// own-path card; a direction without a list offers only the own path. It fills the card
+        /// dictionary, the own-path card and the selection label that the highlight and the
+        /// selection text use.
+        /// </summary>
+        private void BuildProfessionalReferenceView()
+        {
+            if (_professionalReferenceView != null) return;
+
+            var body = new StackPanel { MaxWidth = 1240, Margin = new Thickness(24, 0, 24, 24) };
+            var header = CreateModernWizardHeader(RefUi("← ZUR WIRKUNG"), BackFromProfessionalReferenceButton_Click);
+            AddForwardButton(header, RefUi("WEITER ZUR GRÖSSE →"), ForwardFromProfessionalReferenceButton_Click, 285);
+            body.Children.Add(header);
+
+            body.Children.Add(new TextBlock { Text = RefUi("PROFESSIONELLE KLANGREFERENZEN"), FontSize = 12, FontWeight = FontWeights.Bold, Foreground = Brushes.Gray, HorizontalAlignment = System.Windows.HorizontalAlignment.Center });
+            body.Children.Add(new TextBlock { Text = GetProfessionalReferenceIntroKicker(), FontSize = 13, FontWeight = FontWeights.Bold, Foreground = Brushes.DeepSkyBlue, HorizontalAlignment = System.Windows.HorizontalAlignment.Center, Margin = new Thickness(0, 4, 0, 0) });
+            var title = new TextBlock { Text = RefUi("Wie lösen professionelle Filmkomponisten einen ähnlichen Klangansatz?"), TextWrapping = TextWrapping.Wrap };
+            StyleDecisionTitle(title);
+            body.Children.Add(title);
+            var subtitle = new TextBlock { Text = RefUi("Höre gezielt hinein und achte auf Orchestrierung, Rhythmik, Dynamik und Klangfarbe. Wähle anschließend den Ansatz, dessen musikalische Prinzipien dein Projekt inspirieren sollen."), TextWrapping = TextWrapping.Wrap };
+            StyleDecisionSubtitle(subtitle);
+            body.Children.Add(subtitle);
+            _professionalReferenceSelection = new TextBlock { TextWrapping = TextWrapping.Wrap };
+            StyleDecisionStatus(_professionalReferenceSelection);
+            body.Children.Add(_professionalReferenceSelection);
+
+            // Each reference list holds three references, so four columns keep the own path beside
+            // them.
+            var cards = new System.Windows.Controls.Primitives.UniformGrid { Columns = 4, Margin = new Thickness(0, 14, 0, 0) };
+            foreach (var reference in GetActionProfessionalReferences())
+            {
+                var card = CreateProfessionalReferenceCard(reference);
+                _professionalReferenceCards[reference.Composer] = card;
+                cards.Children.Add(card);
+            }
+
+            // The own path is the empty selection: the button sets it through
+            // ProfessionalReferenceButton_Click with an empty Tag, and its German text is the one the
+            // window-wide click hook marks with MarkOwnPathSelected.
+            var ownPathButton = new Button
+            {
+                Content = RefUi("Eigener Weg").ToUpperInvariant(),
+                Tag = string.Empty,
+                HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
+                Margin = new Thickness(0, 18, 0, 0),
+                Style = TryFindResource("SDBackButton") as Style
+            };
+            ownPathButton.Click += ProfessionalReferenceButton_Click;
+            var ownPath = new StackPanel();
+            ownPath.Children.Add(new TextBlock { Text = RefUi("✦  EIGENER KLANGANSATZ"), FontSize = 18, FontWeight = FontWeights.Bold, Foreground = Brushes.White, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 0, 0, 12) });
+            ownPath.Children.Add(new TextBlock { Text = RefUi("Keine Komponistenreferenz verwenden. BrimeNex entwickelt die Orchestrierung ausschließlich aus deinem musikalischen Profil."), FontSize = 13, Foreground = Brushes.LightGray, TextWrapping = TextWrapping.Wrap });
+            ownPath.Children.Add(ownPathButton);
+            _professionalOwnPathCard = new Border
+            {
+                Margin = new Thickness(0, 0, 14, 0),
+                Padding = new Thickness(18),
+                MinHeight = 455,
+                Background = new SolidColorBrush(Color.FromRgb(45, 48, 53)),
+                BorderBrush = new SolidColorBrush(Color.FromRgb(72, 74, 78)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(11),
+                Child = ownPath
+            };
+            cards.Children.Add(_professionalOwnPathCard);
+            body.Children.Add(cards);
+
+            body.Children.Add(new TextBlock { Text = RefUi("BrimeNex verwendet die Referenz als musikalische Orientierung. Es werden keine Werke oder Stile kopiert – entscheidend sind die zugrunde liegenden orchestralen Prinzipien."), FontSize = 12, Foreground = Brushes.Gray, TextWrapping = TextWrapping.Wrap, TextAlignment = TextAlignment.Center, Margin = new Thickness(0, 18, 0, 0) });
+
+            _professionalReferenceView = CreateModernWizardPage(body);
         }
 
         private void ShowProfessionalReferenceView()

@@ -20,6 +20,33 @@ namespace BrimeNex;
 
 public partial class MainWindow : Window
 {
+    // The controls of the library setup page. ShowLibraryInstallationPage builds the page once and
+    // assigns them; the handlers below read them.
+    private StackPanel selection;
+    private TextBox pathInput;
+    private TextBlock status;
+    private TextBlock counters;
+    private TextBlock current;
+    private ProgressBar bar;
+    private Button scan;
+    private Button cancel;
+    private Button reportButton;
+    private Button proceed;
+    private StackPanel sources;
+    private Dictionary<string, CheckBox> driveChecks;
+    private Style buttonStyle;
+
+    /// <summary>
+    /// Shows the saved library sources wherever they are listed: the source list and the drive
+    /// check boxes of the setup page once it is built, and the older assistant panels.
+    /// </summary>
+    private void RefreshLibraryScanRoots()
+    {
+        if (sources is not null) RenderSetupSources(sources, driveChecks, buttonStyle);
+        RefreshLibraryScanRootsPanel();
+        RefreshLibraryDriveSelectionPanel();
+    }
+
     private void AddLibraryScanRoot(string value)
     {
         try
@@ -78,7 +105,7 @@ public partial class MainWindow : Window
 
     private void ProceedFromInventory(object sender, RoutedEventArgs e)
     {
-        page.Visibility = Visibility.Collapsed;
+        _installationView.Visibility = Visibility.Collapsed;
         ShowModernStartView();
     }
 
@@ -106,7 +133,7 @@ public partial class MainWindow : Window
     /// Re-entry is blocked by disabling scan and selection until the finally block runs. Cancelling
     /// only signals the token; the UI resets here once the background run actually ends.
     /// </summary>
-    private async void StartInventory(object sender, RoutedEventArgs e)
+    private async Task ScanAsync()
     {
         if (_libraryScanRoots.Count == 0) { status.Text = SetupUi("Bitte mindestens ein Laufwerk oder einen Library-Ordner auswählen."); return; }
         if (!Services.TrialService.RequireActive(this, "Library-Neuabruf")) return;

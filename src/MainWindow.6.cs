@@ -203,6 +203,20 @@ namespace BrimeNex
         }
 
         /// <summary>
+        /// The reference list of the chosen music direction: the drama list for Drama, the action
+        /// list for Action. The other directions have no list, so they get none and their
+        /// reference page offers only the own path.
+        /// </summary>
+        private IEnumerable<ProfessionalReference> GetActionProfessionalReferences()
+        {
+            if (_ausgewaehlteMusikrichtung.Equals("Drama", StringComparison.OrdinalIgnoreCase))
+                return GetDramaProfessionalReferences();
+            return _ausgewaehlteMusikrichtung.Equals("Action", StringComparison.OrdinalIgnoreCase)
+                ? GetActionProfessionalReferencesCore()
+                : Array.Empty<ProfessionalReference>();
+        }
+
+        /// <summary>
         /// Action counterpart of the drama lookup. It always yields three references and uses the
         /// last list when nothing matches. Its keywords differ from the drama ones:
         /// "hero"/"triumph" and "bedroh" exist only here, and "emotional" exists only in the drama

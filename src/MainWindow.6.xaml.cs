@@ -114,6 +114,258 @@ public partial class MainWindow : Window
         ResultView.Children.Add(shell);
     }
 
+    /// <summary>
+    /// One result tab: the header text over the given page. BuildResultWorkspace sets the tab's
+    /// font and size itself, and the page builders replace the content.
+    /// </summary>
+    private static TabItem CreateAnalysisTab(string header, Grid content)
+    {
+        return new TabItem
+        {
+            Header = header,
+            Content = content
+        };
+    }
+
+    /// <summary>
+    /// Takes a XAML-named result panel off the page it was shown on last, so a rebuilt page can
+    /// host it again. A panel without a parent is left as it is.
+    /// </summary>
+    private static void DetachResultPanel(FrameworkElement element)
+    {
+        switch (element.Parent)
+        {
+            case Panel panel:
+                panel.Children.Remove(element);
+                break;
+            case ContentControl contentControl:
+                contentControl.Content = null;
+                break;
+            case Decorator decorator:
+                decorator.Child = null;
+                break;
+        }
+    }
+
+    /// <summary>
+    /// Builds the tabs „ANALYSE“ and „TECHNIKDATEN“ from the latest report text. The analysis page
+    /// takes over the XAML panel pnlResultAnalysis (theme header, profile texts, orchestration
+    /// plan), the technical tab gets the sub-tabs of _aiAnalysisTabs. Each call builds both pages
+    /// anew in the current language.
+    /// </summary>
+    private void BuildAnalysisResultPage()
+    {
+        ApplyResultTheme();
+
+        // The report lines and the page brushes, read by the report and metric helpers.
+        var a = new AnalysisSnapshot
+        {
+            lines = _latestAiAnalysisText.Replace("\r", string.Empty).Split('\n').ToList(),
+            muted = new SolidColorBrush(Color.FromRgb(122, 132, 140)),
+            panel = new SolidColorBrush(Color.FromRgb(20, 24, 28)),
+            line = new SolidColorBrush(Color.FromRgb(48, 55, 61))
+        };
+
+        Brush green = new SolidColorBrush(Color.FromRgb(111, 205, 145));
+        Brush gold = new SolidColorBrush(Color.FromRgb(226, 190, 103));
+        Brush violet = new SolidColorBrush(Color.FromRgb(185, 164, 255));
+        bool ownPath = string.IsNullOrWhiteSpace(_ausgewaehlteProfiReferenz);
+
+        Border Badge(string text, Brush accent) => new Border
+        {
+            BorderBrush = accent,
+            BorderThickness = new Thickness(1),
+            CornerRadius = new CornerRadius(13),
+            Padding = new Thickness(11, 5, 11, 5),
+            Margin = new Thickness(0, 0, 0, 6),
+            HorizontalAlignment = HorizontalAlignment.Right,
+            Child = new TextBlock { Text = text, Foreground = accent, FontSize = 10.5, FontWeight = FontWeights.Bold }
+        };
+
+        var body = new StackPanel { Margin = new Thickness(0, 0, 0, 18) };
+
+        // Theme header, profile texts and orchestration plan of the XAML view come first.
+        DetachResultPanel(pnlResultAnalysis);
+        body.Children.Add(pnlResultAnalysis);
+
+        // KI-ANALYSE: how the recommendation came about.
+        var analysisHeader = new Border
+        {
+            Background = new SolidColorBrush(Color.FromRgb(15, 22, 27)),
+            BorderBrush = new SolidColorBrush(Color.FromRgb(33, 93, 117)),
+            BorderThickness = new Thickness(1),
+            CornerRadius = new CornerRadius(9),
+            Padding = new Thickness(18, 14, 18, 14),
+            Margin = new Thickness(0, 8, 0, 12)
+        };
+        var analysisHeaderGrid = new Grid();
+        analysisHeaderGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+        analysisHeaderGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+        var analysisHeaderText = new StackPanel();
+        analysisHeaderText.Children.Add(new TextBlock { Text = ResultUiText("KI-ANALYSE"), Foreground = Brushes.DeepSkyBlue, FontSize = 11.5, FontWeight = FontWeights.Bold });
+        analysisHeaderText.Children.Add(new TextBlock { Text = ResultUiText("Hier siehst du, wie die Empfehlung entsteht."), Foreground = Brushes.White, FontSize = 20, FontWeight = FontWeights.SemiBold, Margin = new Thickness(0, 4, 0, 2), TextWrapping = TextWrapping.Wrap });
+        analysisHeaderText.Children.Add(new TextBlock { Text = ResultUiText("Vom musikalischen Profil über CORTEX bis zur konkreten Auswahl aus deinen eigenen Libraries."), Foreground = Brushes.LightGray, FontSize = 12.5, TextWrapping = TextWrapping.Wrap });
+        analysisHeaderGrid.Children.Add(analysisHeaderText);
+        var badges = new StackPanel { Margin = new Thickness(16, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
+        badges.Children.Add(Badge(ResultUiText("● AKTUELLE ANALYSE"), green));
+        badges.Children.Add(Badge(ResultUiText("★  KLANGREFERENZ: ") + (ownPath ? ResultUiText("EIGENER WEG") : _ausgewaehlteProfiReferenz), violet));
+        Grid.SetColumn(badges, 1);
+        analysisHeaderGrid.Children.Add(badges);
+        analysisHeader.Child = analysisHeaderGrid;
+        body.Children.Add(analysisHeader);
+
+        // The six steps from the profile to the patch choice.
+        var pipeline = new WrapPanel { Margin = new Thickness(0, 0, 0, 4) };
+        foreach (var step in new[]
+        {
+            CreateAiPipelineStep("01", ResultUiText("DEIN PROFIL"), ResultUiText("Genre, Wirkung, Größe, Bewegung, Tempo und Dichte")),
+            CreateAiPipelineStep("02", "CORTEX", ResultUiText("KI-Bewertung, Gewichtungen und musikalische Plausibilität")),
+            CreateAiPipelineStep("03", ResultUiText("PROFI-ORIENTIERUNG"), ownPath ? ResultUiText("Eigener Weg – keine externe Referenz") : _ausgewaehlteProfiReferenz + ResultUiText(" · Arbeitsweise & Arrangement")),
+            CreateAiPipelineStep("04", ResultUiText("ORCHESTRIERUNG"), ResultUiText("Instrumentengruppen, Funktionen und Artikulationen")),
+            CreateAiPipelineStep("05", TechnicalOutputUiText("Library").ToUpperInvariant(), ResultUiText("Abgleich mit deiner eigenen Datenbank")),
+            CreateAiPipelineStep("06", ResultUiText("PATCH-AUSWAHL"), ResultUiText("Konkrete Patches nach Score und Passung"))
+        })
+        {
+            step.Margin = new Thickness(0, 0, 10, 10);
+            pipeline.Children.Add(step);
+        }
+        body.Children.Add(pipeline);
+
+        // Plan size, plausibility verdict and the best library of this run.
+        var statusGrid = new System.Windows.Controls.Primitives.UniformGrid { Columns = 3, Margin = new Thickness(0, 0, 0, 10) };
+        statusGrid.Children.Add(CreateEngineStatusCard(ResultUiText("ORCHESTEREMPFEHLUNG"), GetReportNumber("Rollen gesamt", ref a).ToString(), ResultUiText("Aus deinem Profil abgeleitet"), Brushes.DeepSkyBlue));
+        statusGrid.Children.Add(CreateEngineStatusCard(ResultUiText("GESAMTPLAN-PLAUSIBILITÄT"), GetReportValue("Score", ref a), ResultUiText("Musikalische Bewertung"), green));
+        statusGrid.Children.Add(CreateEngineStatusCard("LIBRARY-SCORE", GetReportValue("Library-Score", ref a), ResultUiText("Eigene Datenbank aktiv im Spiel"), gold));
+        body.Children.Add(statusGrid);
+
+        // The hints under the plausibility verdict ("• …") follow as plain paragraphs.
+        int planCheck = a.lines.FindIndex(x => x.Trim().Equals("GESAMTPLAN-PLAUSIBILITÄT", StringComparison.OrdinalIgnoreCase));
+        if (planCheck >= 0)
+        {
+            foreach (var hint in a.lines.Skip(planCheck + 1).TakeWhile(x => x.Trim().Length > 0).Where(x => x.TrimStart().StartsWith("•")))
+            {
+                body.Children.Add(CreateResultParagraph(hint.Trim(), 13));
+            }
+        }
+
+        // Three cards: the AI decision, the professional orientation and the user's toolbox, each
+        // with the matching line of the report.
+        var infoGrid = new System.Windows.Controls.Primitives.UniformGrid { Columns = 3, Margin = new Thickness(0, 4, 0, 12) };
+        infoGrid.Children.Add(CreateAiAnalysisInfoCard(
+            ResultUiText("01 / KI-ENTSCHEIDUNG"),
+            ResultUiText("Was hält CORTEX für sinnvoll?"),
+            ResultUiText("Die KI bewertet dein aktuelles musikalisches Profil unabhängig von einer Stilkopie.") + "\n\n" + ExtractAiAnalysisSignal(_latestAiAnalysisText, "Urteil:", "Score:"),
+            Brushes.DeepSkyBlue));
+        infoGrid.Children.Add(CreateAiAnalysisInfoCard(
+            ResultUiText("02 / PROFI-ORIENTIERUNG"),
+            ownPath ? ResultUiText("Eigener Weg") : _ausgewaehlteProfiReferenz,
+            ResultUiText("Arbeitsweise und Arrangement als bewusste Orientierung neben der KI – nicht als Stilvorlage."),
+            violet));
+        infoGrid.Children.Add(CreateAiAnalysisInfoCard(
+            ResultUiText("03 / DEIN WERKZEUGKASTEN"),
+            ResultUiText("Welche deiner Libraries setzen die Idee um?"),
+            ResultUiText("CORTEX und deine gewählte Orientierung treffen hier auf tatsächlich vorhandene Libraries und Patches.") + "\n\n" + ExtractAiAnalysisSignal(_latestAiAnalysisText, "01. "),
+            green));
+        body.Children.Add(infoGrid);
+
+        // The best library's figures from the report.
+        var metrics = new WrapPanel { Margin = new Thickness(0, 0, 0, 8) };
+        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Passende Patches"), GetReportNumber("Passende Patches", ref a).ToString(), green, ref a));
+        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Bester Patch"), GetReportValue("Bester Patch-Score", ref a), violet, ref a));
+        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Ø Patch-Score"), GetReportDouble("Durchschnitt", ref a).ToString("0.0"), gold, ref a));
+        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Sehr gut"), GetReportNumber("Sehr gute Patches", ref a).ToString(), Brushes.WhiteSmoke, ref a));
+        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Perfekt"), GetReportNumber("Perfekte Patches", ref a).ToString(), green, ref a));
+        body.Children.Add(metrics);
+
+        // Top patches on the left; composer orientation and the way into the engine data on the
+        // right.
+        var lower = new Grid();
+        lower.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) });
+        lower.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(12) });
+        lower.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
+
+        var topPatches = new StackPanel();
+        topPatches.Children.Add(new TextBlock { Text = ResultUiText("TOP-PATCHES / AKTUELLER LAUF"), Foreground = Brushes.DeepSkyBlue, FontSize = 11.5, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 0, 0, 8) });
+        var topItems = GetTopPatchDashboardItems(5);
+        if (topItems.Count == 0)
+        {
+            topPatches.Children.Add(CreateResultParagraph(ResultUiText("Für diesen Lauf konnten noch keine Top-Patches ausgelesen werden."), 12.5));
+        }
+        for (int i = 0; i < topItems.Count; i++)
+        {
+            topPatches.Children.Add(CreateLivePatchCard(i + 1, topItems[i].Patch, topItems[i].Library, topItems[i].Score));
+        }
+        lower.Children.Add(topPatches);
+
+        var side = new StackPanel();
+        side.Children.Add(CreateComposerOrientationCard(GetSelectedProfessionalReference()));
+
+        var engineStack = new StackPanel();
+        engineStack.Children.Add(new TextBlock { Text = ResultUiText("⚙  ENGINE-DIAGNOSE"), Foreground = Brushes.DeepSkyBlue, FontSize = 11.5, FontWeight = FontWeights.Bold });
+        engineStack.Children.Add(new TextBlock { Text = ResultUiText("Vollständige Rohdaten, Scores, Libraries und Patch-Entscheidungen"), Foreground = Brushes.LightGray, FontSize = 12.5, Margin = new Thickness(0, 5, 0, 10), TextWrapping = TextWrapping.Wrap });
+        var openEngine = new Button
+        {
+            Content = ResultUiText("ÖFFNEN  →"),
+            Padding = new Thickness(16, 8, 16, 8),
+            HorizontalAlignment = HorizontalAlignment.Left,
+            Foreground = Brushes.White,
+            Background = new SolidColorBrush(Color.FromRgb(18, 37, 46)),
+            BorderBrush = Brushes.DeepSkyBlue,
+            Cursor = Cursors.Hand
+        };
+        // The engine data are the technical tab's engine output.
+        openEngine.Click += (_, _) => SelectTechnicalResultTab();
+        engineStack.Children.Add(openEngine);
+        side.Children.Add(new Border
+        {
+            Background = new SolidColorBrush(Color.FromRgb(15, 22, 27)),
+            BorderBrush = new SolidColorBrush(Color.FromRgb(33, 93, 117)),
+            BorderThickness = new Thickness(1),
+            CornerRadius = new CornerRadius(10),
+            Padding = new Thickness(18),
+            Margin = new Thickness(0, 12, 0, 0),
+            Child = engineStack
+        });
+        Grid.SetColumn(side, 2);
+        lower.Children.Add(side);
+        body.Children.Add(lower);
+
+        var analysisPage = new Grid();
+        analysisPage.Children.Add(WrapAnalysisTabAtRow(body, 0));
+        _analysisResultTab.Content = analysisPage;
+
+        _technicalResultTab.Content = BuildTechnicalResultPage();
+    }
+
+    /// <summary>
+    /// The technical tab: raw data, the engine output with the database controls, the engine
+    /// diagnosis and the coverage analysis as sub-tabs. The engine output stays at index 1, where
+    /// SelectTechnicalResultTab leads.
+    /// </summary>
+    private Grid BuildTechnicalResultPage()
+    {
+        Grid Host(UIElement content)
+        {
+            var host = new Grid();
+            host.Children.Add(content);
+            return host;
+        }
+
+        _aiAnalysisTabs = new TabControl
+        {
+            Background = new SolidColorBrush(Color.FromRgb(9, 13, 16)),
+            BorderBrush = Brushes.Transparent,
+            Padding = new Thickness(0, 6, 0, 0)
+        };
+        _aiAnalysisTabs.Items.Add(CreateAnalysisTab(TechnicalUiText("ROHDATEN"), Host(BuildRawDataTabContent())));
+        _aiAnalysisTabs.Items.Add(CreateAnalysisTab(TechnicalUiText("TECHNISCHE AUSGABE"), Host(BuildTechnicalOutputTabContent())));
+        _aiAnalysisTabs.Items.Add(CreateAnalysisTab(TechnicalUiText("ENGINE-DIAGNOSE"), Host(BuildEngineTabContent())));
+        _aiAnalysisTabs.Items.Add(CreateAnalysisTab("COVERAGE & GAP", Host(BuildCoverageTabContent())));
+        _aiAnalysisTabs.SelectedIndex = 0;
+
+        return Host(_aiAnalysisTabs);
+    }
+
     private string BuildAiAnalysisPresentationText()
     {
         var sb = new StringBuilder();

@@ -128,7 +128,9 @@ namespace BrimeNex
             Dictionary<string, int> positiveWeights,
             Dictionary<string, int> negativeWeights,
             bool requireSustainedInSlowFlowingProfile = false,
-            bool rejectClearlyShortInSlowFlowingProfile = false)
+            bool rejectClearlyShortInSlowFlowingProfile = false,
+            bool allowDuplicateInstruments = false,
+            bool preferNewInstruments = false)
         {
             // The slow flowing profile requires both the motion and the tempo selection to match;
             // either alone leaves the sustain and short-articulation rules switched off.
@@ -143,10 +145,23 @@ namespace BrimeNex
                 result.Any(x => BuildRecommendationDiversityKey(x.Recommendation.Patch)
                     .Equals(BuildRecommendationDiversityKey(patch), StringComparison.OrdinalIgnoreCase));
 
+            // An instrument counts as used when an earlier role of this plan lists it; a patch
+            // without listed instruments never repeats one.
+            bool UsesPlannedInstrument(ScorePatchResult patch) =>
+                patch.Instrumente.Any(instrument => !string.IsNullOrWhiteSpace(instrument)
+                    && result.Any(x => x.Recommendation.Patch.Instrumente.Contains(instrument, StringComparer.OrdinalIgnoreCase)));
+
+            // New means an instrument from a library that neither this plan nor an earlier group
+            // (globalLibraryUsage) uses yet, with no instrument already in this plan.
+            bool IsNewInstrument(ScorePatchResult patch) =>
+                !UsesPlannedInstrument(patch)
+                && !result.Any(x => x.Recommendation.Patch.LibraryID == patch.LibraryID)
+                && (globalLibraryUsage == null || !globalLibraryUsage.ContainsKey(patch.LibraryID));
+
             // This passes unless the role asks for sustain and the profile is slow flowing; only
             // then must the patch have a sustained articulation.
             bool HasAllowedSustain(ScorePatchResult patch) =>
-                !requireSustainedInSlowFlowingProfile || !slowFlowingProfile || HasSustainedArticulation(patch);
+                !requireSustainedInSlowFlowingProfile || !slowFlowingProfile || PatchLooksLikeLegato(patch);
 
             bool IsClearlyShortInSlowFlow(ScorePatchResult patch)
             {
@@ -176,6 +191,7 @@ namespace BrimeNex
             IEnumerable<OrchestraPatchRecommendation> Candidates() => ranked
                 .Where(r => !IsPatchUsed(r.Patch))
                 .Where(r => !IsVariantUsed(r.Patch))
+                .Where(r => allowDuplicateInstruments || !UsesPlannedInstrument(r.Patch))
                 .Where(r => HasAllowedSustain(r.Patch))
                 .Where(r => !IsClearlyShortInSlowFlow(r.Patch))
                 .GroupBy(r => BuildRecommendationDiversityKey(r.Patch), StringComparer.OrdinalIgnoreCase)
@@ -231,6 +247,10 @@ namespace BrimeNex
                     {
                         verdict = "RAUS: gleiche Patchvariante bereits für andere Rolle verwendet";
                     }
+                    else if (!allowDuplicateInstruments && UsesPlannedInstrument(patch))
+                    {
+                        verdict = "RAUS: Instrument bereits für andere Rolle verwendet";
+                    }
                     else if (!HasAllowedSustain(patch))
                     {
                         verdict = "RAUS: keine zulässige lange/tragende Artikulation";
@@ -263,11 +283,13 @@ namespace BrimeNex
 
             // The role score floor of 8 applies here and in the diagnostic verdict; both must
             // change together or the log will disagree with the pick. Ties fall back to role
-            // score, then diversity, then final score.
+            // score, then diversity, then final score. A role that prefers new instruments ranks
+            // them ahead of all others.
             OrchestrationRoleCandidate? best = Candidates()
                 .Select(Evaluate)
                 .Where(x => x.RoleScore >= 8)
-                .OrderByDescending(x => x.PlanScore)
+                .OrderByDescending(x => preferNewInstruments && IsNewInstrument(x.Recommendation.Patch))
+                .ThenByDescending(x => x.PlanScore)
                 .ThenByDescending(x => x.RoleScore)
                 .ThenByDescending(x => x.DiversityScore)
                 .ThenByDescending(x => x.Recommendation.Score.FinalScore)
@@ -331,6 +353,22 @@ namespace BrimeNex
                 Content = label,
                 Padding = new Thickness(16, 9, 16, 9),
                 Margin = new Thickness(0, 0, 10, 10),
+            };
+        }
+
+        /// <summary>
+        /// A wrapping white text line of the setup page in the given font size.
+        /// </summary>
+        private static TextBlock SetupText(string text, int size)
+        {
+            return new TextBlock
+            {
+                Text = text,
+                FontSize = size,
+                Foreground = Brushes.White,
+                TextWrapping = TextWrapping.Wrap,
+                VerticalAlignment = VerticalAlignment.Center,
+                Margin = new Thickness(0, 0, 0, 10),
             };
         }
 

@@ -53,11 +53,11 @@ private List<MusicalCoverageRow> BuildMusicalCoverageRows()
             roleCoverage.Add(Math.Max(0, Math.Min(100, itemCoverage / 70.0 * 100.0)));
 
             var evidence = GetProductionArticulationEvidence(item.Recommendation.Patch);
-            if (!string.IsNullOrWhiteSpace(evidence.Text))
+            if (!string.IsNullOrWhiteSpace(evidence.Evidence))
             {
                 // The evidence text is split on single spaces only; each resulting token becomes
                 // its own articulation entry.
-                foreach (var part in evidence.Text.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                foreach (var part in evidence.Evidence.Split(' ', StringSplitOptions.RemoveEmptyEntries))
                     artikulations.Add(part.Trim());
             }
         }

@@ -222,13 +222,13 @@ public partial class MainWindow : Window
         // The first argument is the card label and the second the key searched in the output; only
         // here the label is passed without TechnicalOutputUiText.
         metricsPanel.Children.Add(
-            TechnicalMetricCard(
+            CreateTechnicalMetric(
                 "Library-Score",
                 TechnicalMetricValue("Library-Score", lines),
                 Brushes.DeepSkyBlue));
 
         metricsPanel.Children.Add(
-            TechnicalMetricCard(
+            CreateTechnicalMetric(
                 TechnicalOutputUiText("Bester Patch"),
                 TechnicalMetricValue("Bester Patch-Score", lines),
                 new SolidColorBrush(Color.FromRgb(173, 128, 255))));
@@ -236,25 +236,25 @@ public partial class MainWindow : Window
         // The key "Durchschnitt" is looked up in the whole output, not in one library's block, so
         // it takes whichever matching line TechnicalMetricValue finds.
         metricsPanel.Children.Add(
-            TechnicalMetricCard(
+            CreateTechnicalMetric(
                 TechnicalOutputUiText("Ø Patch-Score"),
                 TechnicalMetricValue("Durchschnitt", lines),
                 new SolidColorBrush(Color.FromRgb(218, 170, 52))));
 
         metricsPanel.Children.Add(
-            TechnicalMetricCard(
+            CreateTechnicalMetric(
                 TechnicalOutputUiText("Passende Patches"),
                 TechnicalMetricValue("Passende Patches", lines),
                 new SolidColorBrush(Color.FromRgb(111, 205, 145))));
 
         metricsPanel.Children.Add(
-            TechnicalMetricCard(
+            CreateTechnicalMetric(
                 TechnicalOutputUiText("Sehr gut"),
                 TechnicalMetricValue("Sehr gute Patches", lines),
                 Brushes.WhiteSmoke));
 
         metricsPanel.Children.Add(
-            TechnicalMetricCard(
+            CreateTechnicalMetric(
                 TechnicalOutputUiText("Perfekt"),
                 TechnicalMetricValue("Perfekte Patches", lines),
                 new SolidColorBrush(Color.FromRgb(111, 205, 145))));
@@ -517,7 +517,25 @@ public partial class MainWindow : Window
 
         panel.Children.Add(rawOutputExpander);
 
+        // ===============================
+        // DATENBANK-FUNKTIONEN
+        // ===============================
+        // The XAML database controls (connection test, library list and their output) follow the
+        // engine output; NavigateDatabaseControls_Click leads to this sub-tab.
+        DetachResultPanel(pnlDatabaseControls);
+        panel.Children.Add(pnlDatabaseControls);
+
         scrollViewer.Content = panel;
         return scrollViewer;
+    }
+
+    /// <summary>
+    /// Reads the value of the first "key:" line of the analysis output, or "—" when there is
+    /// none.
+    /// </summary>
+    private static string TechnicalMetricValue(string key, List<string> lines)
+    {
+        var snapshot = new AnalysisSnapshot { lines = lines };
+        return GetReportValue(key, ref snapshot);
     }
 }

@@ -623,6 +623,21 @@ namespace BrimeNex
         }
 
         /// <summary>
+        /// Puts a result page into a vertical scroll area. Horizontal scrolling is off, so text
+        /// and card panels get the tab's width and wrap.
+        /// </summary>
+        private static ScrollViewer WrapAnalysisTab(UIElement content)
+        {
+            return new ScrollViewer
+            {
+                VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
+                HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled,
+                Padding = new Thickness(4, 14, 4, 4),
+                Content = content
+            };
+        }
+
+        /// <summary>
         /// Places the wrapped tab in the given grid row, with 14 units of top padding above its
         /// content.
         /// </summary>

@@ -55,22 +55,22 @@ public partial class MainWindow
         title.Inlines.Add(new Run("IQ") { Foreground = Brushes.DarkOrange });
         content.Children.Add(title);
         // Zero-test mode uses its own heading and adds a note below that the regular data is kept.
-        content.Children.Add(Text(DatabaseConfiguration.IsZeroTest ? SetupUi("ZERO-TEST · LIBRARIES KOMPLETT NEU EINLESEN") : SetupUi("DEINE LIBRARIES EINRICHTEN"), 23));
-        content.Children.Add(Text(SetupUi("Wähle alle Laufwerke und Ordner aus, auf denen deine Libraries liegen. Externe Platten und erreichbare Netzwerkordner können dazugehören. Unterordner werden mit eingelesen; überlappende Quellen werden nur einmal durchsucht."), 14));
+        content.Children.Add(SetupText(DatabaseConfiguration.IsZeroTest ? SetupUi("ZERO-TEST · LIBRARIES KOMPLETT NEU EINLESEN") : SetupUi("DEINE LIBRARIES EINRICHTEN"), 23));
+        content.Children.Add(SetupText(SetupUi("Wähle alle Laufwerke und Ordner aus, auf denen deine Libraries liegen. Externe Platten und erreichbare Netzwerkordner können dazugehören. Unterordner werden mit eingelesen; überlappende Quellen werden nur einmal durchsucht."), 14));
         if (DatabaseConfiguration.IsZeroTest)
-            content.Children.Add(Text(SetupUi("Dieser Test hat einen eigenen Bestand und eigene Einstellungen. Deine bisherige Datenbank, Libraries und Lizenz bleiben erhalten."), 14));
+            content.Children.Add(SetupText(SetupUi("Dieser Test hat einen eigenen Bestand und eigene Einstellungen. Deine bisherige Datenbank, Libraries und Lizenz bleiben erhalten."), 14));
 
-        var selection = new StackPanel();
+        selection = new StackPanel();
         content.Children.Add(selection);
-        selection.Children.Add(Text(SetupUi("VORHANDENE LAUFWERKE"), 16));
+        selection.Children.Add(SetupText(SetupUi("VORHANDENE LAUFWERKE"), 16));
 
         var driveRow = new WrapPanel();
         selection.Children.Add(driveRow);
-        var sources = new StackPanel { Margin = new Thickness(0, 10, 0, 8) };
+        sources = new StackPanel { Margin = new Thickness(0, 10, 0, 8) };
         // Drive roots are keyed case-insensitively, matching Windows path comparison, so "c:\" and
         // "C:\" share one checkbox.
-        var driveChecks = new Dictionary<string, CheckBox>(StringComparer.OrdinalIgnoreCase);
-        var buttonStyle = (Style)XamlReader.Parse("""
+        driveChecks = new Dictionary<string, CheckBox>(StringComparer.OrdinalIgnoreCase);
+        buttonStyle = (Style)XamlReader.Parse("""
 <Style xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation" TargetType="Button">
     <Setter Property="Foreground" Value="#FFFFFF"/>
     <Setter Property="Background" Value="#183048"/>
@@ -141,48 +141,48 @@ public partial class MainWindow
                 var check = new CheckBox { Content = root + "  " + driveInfo.VolumeLabel, Foreground = Brushes.White, Margin = new Thickness(0, 5, 24, 10), FontSize = 15 };
                 driveChecks[root] = check;
                 driveRow.Children.Add(check);
-                check.Click += (_, _) => UpdateSelectedSources();
+                check.Click += (_, _) => ToggleLibraryScanRoot(check, root);
             }
             catch (IOException) { } catch (UnauthorizedAccessException) { }
         }
 
-        var addDrive = SetupButton(SetupUi("LIBRARY-ORDNER HINZUFÜGEN …"));
-        addDrive.Click += AddLibraryFolder;
+        var addDrive = SetupButton(buttonStyle, SetupUi("LIBRARY-ORDNER HINZUFÜGEN …"));
+        addDrive.Click += BrowseLibraryScanRoots;
         selection.Children.Add(addDrive);
 
         var manual = new DockPanel();
-        var pathButton = SetupButton(SetupUi("PFAD HINZUFÜGEN"));
+        var pathButton = SetupButton(buttonStyle, SetupUi("PFAD HINZUFÜGEN"));
         DockPanel.SetDock(pathButton, Dock.Right);
         manual.Children.Add(pathButton);
         // The typed path is read when the button is pressed; nothing is validated while typing.
-        var pathInput = new TextBox { Style = fieldStyle, FontSize = 15, Padding = new Thickness(9), Margin = new Thickness(0,0,12,10), ToolTip = "Zum Beispiel D:\\Libraries oder \\\\NAS\\Samples" };
+        pathInput = new TextBox { Style = fieldStyle, FontSize = 15, Padding = new Thickness(9), Margin = new Thickness(0,0,12,10), ToolTip = "Zum Beispiel D:\\Libraries oder \\\\NAS\\Samples" };
         manual.Children.Add(pathInput);
         selection.Children.Add(manual);
-        pathButton.Click += AddTypedPath;
-        selection.Children.Add(Text(SetupUi("AUSGEWÄHLTE QUELLEN"), 16));
+        pathButton.Click += AddTypedLibraryScanRoot;
+        selection.Children.Add(SetupText(SetupUi("AUSGEWÄHLTE QUELLEN"), 16));
         selection.Children.Add(new ScrollViewer { Content = sources, MaxHeight = 170, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
         // Fills the selected-sources list once at build time so it reflects any sources already
         // chosen.
-        RebuildSourceList();
-        content.Children.Add(Text(SetupUi("Der Scan erkennt Kontakt-Patches (.nki, .nksn, .nkm, .nkb). Sample-Audiodateien werden nicht importiert. Bekannte Patches werden dem Referenzkatalog zugeordnet; unbekannte oder mehrdeutige Patches erscheinen im Bericht und erhalten keine erfundenen Analyseattribute."), 14));
-        var status = Text(SetupUi("Bereit für den vollständigen Neuabruf."), 16); content.Children.Add(status);
-        var counters = Text("", 14); content.Children.Add(counters);
-        var current = Text("", 14); content.Children.Add(current);
+        RenderSetupSources(sources, driveChecks, buttonStyle);
+        content.Children.Add(SetupText(SetupUi("Der Scan erkennt Kontakt-Patches (.nki, .nksn, .nkm, .nkb). Sample-Audiodateien werden nicht importiert. Bekannte Patches werden dem Referenzkatalog zugeordnet; unbekannte oder mehrdeutige Patches erscheinen im Bericht und erhalten keine erfundenen Analyseattribute."), 14));
+        status = SetupText(SetupUi("Bereit für den vollständigen Neuabruf."), 16); content.Children.Add(status);
+        counters = SetupText("", 14); content.Children.Add(counters);
+        current = SetupText("", 14); content.Children.Add(current);
         // The bar is indeterminate because the scan reports no known total. It stays collapsed
         // until something makes it visible.
-        var bar = new ProgressBar { Height = 7, Foreground = new SolidColorBrush(Color.FromRgb(45,157,255)), Background = new SolidColorBrush(Color.FromRgb(21,31,43)), BorderThickness = new Thickness(0), Visibility = Visibility.Collapsed, IsIndeterminate = true, Margin=new Thickness(0,0,0,16) };
+        bar = new ProgressBar { Height = 7, Foreground = new SolidColorBrush(Color.FromRgb(45,157,255)), Background = new SolidColorBrush(Color.FromRgb(21,31,43)), BorderThickness = new Thickness(0), Visibility = Visibility.Collapsed, IsIndeterminate = true, Margin=new Thickness(0,0,0,16) };
         content.Children.Add(bar);
         var buttons = new WrapPanel(); content.Children.Add(buttons);
-        var scan = SetupButton(SetupUi("ALLES NEU EINLESEN")); buttons.Children.Add(scan);
+        scan = SetupButton(buttonStyle, SetupUi("ALLES NEU EINLESEN")); buttons.Children.Add(scan);
         // Cancel starts disabled. Its handler uses ?. because no cancellation source exists before
         // a scan starts.
-        var cancel = SetupButton(SetupUi("ABBRECHEN")); cancel.IsEnabled = false; buttons.Children.Add(cancel);
+        cancel = SetupButton(buttonStyle, SetupUi("ABBRECHEN")); cancel.IsEnabled = false; buttons.Children.Add(cancel);
         // The report and continue buttons start collapsed.
-        var reportButton = SetupButton(SetupUi("SCANBERICHT ÖFFNEN")); reportButton.Visibility = Visibility.Collapsed; buttons.Children.Add(reportButton);
-        var proceed = SetupButton(SetupUi("WEITER ZUR MUSIKAUSWAHL")); proceed.Visibility = Visibility.Collapsed; buttons.Children.Add(proceed);
-        cancel.Click += (_, _) => _installationCancellation?.Cancel();
-        reportButton.Click += (_, _) => OpenReport();
-        proceed.Click += (_, _) => ShowDatabaseDependentStartPages();
+        reportButton = SetupButton(buttonStyle, SetupUi("SCANBERICHT ÖFFNEN")); reportButton.Visibility = Visibility.Collapsed; buttons.Children.Add(reportButton);
+        proceed = SetupButton(buttonStyle, SetupUi("WEITER ZUR MUSIKAUSWAHL")); proceed.Visibility = Visibility.Collapsed; buttons.Children.Add(proceed);
+        cancel.Click += CancelInventory;
+        reportButton.Click += OpenScanReport;
+        proceed.Click += ProceedFromInventory;
         // The async lambda awaits ScanAsync, so an exception from the scan surfaces on the UI
         // thread instead of being dropped.
         scan.Click += async (_, _) => await ScanAsync();

@@ -15,6 +15,20 @@ namespace BrimeNex
 {
     public partial class MainWindow
 {
+    // Running log of the F9 genre test; EnsureDesktopTxtLoggingBeforeWrite saves it as TXT.
+    private readonly StringBuilder _testRunReport = new StringBuilder();
+    private readonly System.Diagnostics.Stopwatch _genreFullTestStopwatch = new System.Diagnostics.Stopwatch();
+
+    // The genre under test and the flag group printed in every matrix line.
+    private string _ausgewaehltesMusikprofil = string.Empty;
+    private string _ausgewaehlteProfilGruppe = string.Empty;
+
+    // Set by the analysis itself: the attributes LoadScoredPatches sorted into the scoring
+    // categories, and the verdict of EvaluateGlobalOrchestrationPlan (or the analysis' message
+    // when it ended before the plan).
+    private int _lastAttributeCount;
+    private string _lastHumanSuccessText = string.Empty;
+
     /// <summary>
     /// async void because this is a WPF event handler; exceptions inside the genre runner are
     /// caught there and never reach this method.
@@ -488,6 +502,186 @@ namespace BrimeNex
             _genreFullTestStopwatch.Reset();
             SetStatus("CORTEX lauffähig freigegeben");
         }
+    }
+
+    /// <summary>
+    /// Runs the analysis for the current selection as UpdateResultView does, but without the
+    /// result page: the batch flags keep the orchestration panel, the AI session cache and the
+    /// desktop detail file untouched. The flags are restored afterwards, as in the preflight.
+    /// </summary>
+    private void RunTransientSearch()
+    {
+        var oldSuppressOrchestrationUi = _suppressOrchestrationUiDuringBatch;
+        var oldSuppressTechnicalDetail = _suppressTechnicalDetailDesktopOutput;
+
+        // Cleared first, as in UpdateResultView, so a run that ends early does not report the
+        // plan, attribute count or verdict of the previous combination.
+        _latestOrchestrationPlan.Clear();
+        _lastAttributeCount = 0;
+        _lastHumanSuccessText = string.Empty;
+
+        try
+        {
+            _suppressOrchestrationUiDuringBatch = true;
+            _suppressTechnicalDetailDesktopOutput = true;
+
+            string result = LoadDatabaseRecommendations();
+
+            // Without a plan verdict the analysis stopped early; its first line says why, e.g.
+            // "Keine passenden Patches für 'Drama' gefunden."
+            if (string.IsNullOrEmpty(_lastHumanSuccessText))
+                _lastHumanSuccessText = result.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None)[0].Trim();
+        }
+        finally
+        {
+            _suppressOrchestrationUiDuringBatch = oldSuppressOrchestrationUi;
+            _suppressTechnicalDetailDesktopOutput = oldSuppressTechnicalDetail;
+        }
+    }
+
+    /// <summary>
+    /// Reads the active rows of tblMusikprofilGewichtung for one Musiktyp, as the F11 export
+    /// reads them, keyed "Kategorie|Attribut" (case-insensitive) with the weight as text. A
+    /// baseline is kept in the same table under its own Musiktyp, e.g. "DRAMA BASELINE 01";
+    /// a Musiktyp without rows gives an empty dictionary.
+    /// </summary>
+    private Dictionary<string, string> LoadMusicProfileWeights(string musicType)
+    {
+        var weights = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        using var connection = new OdbcConnection(CreateConnectionString());
+        connection.Open();
+
+        const string sql = @"
+SELECT
+    G.Kategorie,
+    G.AttributeName,
+    G.Gewicht
+FROM
+    tblMusikprofilGewichtung AS G
+WHERE
+    G.Musiktyp = ?
+    AND G.Aktiv = True
+ORDER BY
+    G.Kategorie,
+    G.AttributeName;
+";
+
+        using var command = new OdbcCommand(sql, connection);
+        command.Parameters.Add("Musiktyp", OdbcType.VarChar, 50).Value = musicType;
+        using var reader = command.ExecuteReader();
+
+        while (reader.Read())
+        {
+            string kategorie = Convert.ToString(reader["Kategorie"])?.Trim() ?? string.Empty;
+            string attribut = Convert.ToString(reader["AttributeName"])?.Trim() ?? string.Empty;
+            string gewicht = Convert.ToString(reader["Gewicht"])?.Trim() ?? string.Empty;
+
+            weights[kategorie + "|" + attribut] = gewicht;
+        }
+
+        return weights;
+    }
+
+    /// <summary>
+    /// The weights the analysis scores with: the rows of the database Musiktyp that the UI genre
+    /// resolves to. An unresolvable genre gives an empty dictionary.
+    /// </summary>
+    private Dictionary<string, string> LoadCurrentMusicProfileWeights(string genre)
+    {
+        if (!TryResolveDatabaseMusicType(genre, out var databaseMusicType, out _))
+            return new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        return LoadMusicProfileWeights(databaseMusicType);
+    }
+
+    private bool HasCurrentMusicProfileWeights(string genre)
+    {
+        return LoadCurrentMusicProfileWeights(genre).Count > 0;
+    }
+
+    /// <summary>
+    /// True when the last analysis filled at least one plan role with a library patch chosen by
+    /// its weighted scores; RunTransientSearch clears the plan before each run.
+    /// </summary>
+    private bool HasCurrentLibraryWeights()
+    {
+        return _latestOrchestrationPlan.Values.Any(items => items.Count > 0);
+    }
+
+    /// <summary>
+    /// Estimates the remaining time from the average time per finished step. Example: 25 of 2304
+    /// steps after 50 s leave 2279 × 2 s, shown as 01:15:58.
+    /// </summary>
+    private static string FormatRemainingTime(TimeSpan elapsed, int current, int total)
+    {
+        if (current <= 0)
+            return "--:--:--";
+
+        var remaining = TimeSpan.FromTicks(elapsed.Ticks / current * Math.Max(0, total - current));
+        return $"{(int)remaining.TotalHours:00}:{remaining.Minutes:00}:{remaining.Seconds:00}";
+    }
+
+    /// <summary>
+    /// Shows a workshop status in the window title, the one place that is visible on every page.
+    /// Must run on the UI thread; the matrix calls it through the Dispatcher.
+    /// </summary>
+    private void SetStatus(string text)
+    {
+        Title = "BrimeNex – " + text;
+    }
+
+    /// <summary>
+    /// Saves the running test log as one TXT file on the desktop, named after the genre under
+    /// test, overwriting the previous save. A failed write is only traced, so the matrix goes on.
+    /// </summary>
+    private void EnsureDesktopTxtLoggingBeforeWrite()
+    {
+        try
+        {
+            string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            string path = Path.Combine(desktop, SafeFileName("BrimeNex_" + _ausgewaehltesMusikprofil + "_Volltestdiagnose.txt"));
+
+            File.WriteAllText(path, _testRunReport.ToString(), Encoding.UTF8);
+        }
+        catch (Exception ex)
+        {
+            WriteCrashTrace("Volltestdiagnose konnte nicht geschrieben werden: " + ex.Message);
+        }
+    }
+
+    // Relief pause of the matrix worker thread after each block of 8 combinations.
+    private static void PauseLogicThread_280()
+    {
+        System.Threading.Thread.Sleep(280);
+    }
+
+    private static void PauseMilliseconds(int milliseconds)
+    {
+        System.Threading.Thread.Sleep(milliseconds);
+    }
+
+    /// <summary>
+    /// Creates a new timestamped subfolder per run under DAUERTEST in the CORTEX test lab, like
+    /// the F12 runs under TUEV_ASU; two runs within the same second share one folder.
+    /// </summary>
+    private static string BuildEnduranceTestFolderPath()
+    {
+        var root = Path.Combine(GetCortexLabFolder(), "DAUERTEST");
+        Directory.CreateDirectory(root);
+
+        var run = Path.Combine(root, DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));
+        Directory.CreateDirectory(run);
+        return run;
+    }
+
+    // Replaces every character that is not allowed in a file name with '_'.
+    private static string SafeFileName(string name)
+    {
+        foreach (char invalid in Path.GetInvalidFileNameChars())
+            name = name.Replace(invalid, '_');
+
+        return name;
     }
 
     /// <summary>

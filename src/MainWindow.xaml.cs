@@ -206,4 +206,21 @@ public partial class MainWindow : Window
         return true;
     }
 
+    /// <summary>
+    /// The first-run step after the intro. The language welcome comes first while its marker is
+    /// missing; its Closed handler calls this method again once the marker is written, and that
+    /// second call finds the marker and goes on. Then the library setup page while no inventory has
+    /// been built, else the music selection.
+    /// </summary>
+    private void ShowFirstRunWelcomeIfNeeded()
+    {
+        if (ShowInitialLanguageWelcomeIfNeeded()) return;
+        if (!DevelopmentSkipFirstRunSetup && !DatabaseConfiguration.InventoryReady)
+        {
+            ShowLibraryInstallationPage();
+            return;
+        }
+        ShowModernStartView();
+    }
+
 }

@@ -216,6 +216,175 @@ public partial class MainWindow
     }
 
     /// <summary>
+    /// Creates a code-built wizard page around the given body: collapsed, scrolling, and added as
+    /// a sibling of StartView in the same grid cells, as the intro layer is. Returns null when
+    /// StartView does not sit directly in a Panel, so no page can be added.
+    /// </summary>
+    private Grid? CreateModernWizardPage(StackPanel body)
+    {
+        if (StartView.Parent is not Panel rootPanel) return null;
+
+        var page = new Grid
+        {
+            Visibility = Visibility.Collapsed,
+            Background = new SolidColorBrush(Color.FromRgb(23, 29, 35))
+        };
+        Grid.SetRow(page, Grid.GetRow(StartView));
+        Grid.SetColumn(page, Grid.GetColumn(StartView));
+        Grid.SetRowSpan(page, Grid.GetRowSpan(StartView));
+        Grid.SetColumnSpan(page, Grid.GetColumnSpan(StartView));
+        page.Children.Add(new ScrollViewer { Content = body, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
+        rootPanel.Children.Add(page);
+        return page;
+    }
+
+    /// <summary>
+    /// Header row of a code-built wizard page with the back button on the left. Its second column
+    /// takes the forward button that AddForwardButton places, as on the XAML pages.
+    /// </summary>
+    private Grid CreateModernWizardHeader(string backText, RoutedEventHandler backHandler)
+    {
+        var header = new Grid { Height = 76 };
+        header.ColumnDefinitions.Add(new ColumnDefinition());
+        header.ColumnDefinitions.Add(new ColumnDefinition());
+        var back = new Button
+        {
+            Content = backText,
+            HorizontalAlignment = HorizontalAlignment.Left,
+            VerticalAlignment = VerticalAlignment.Center,
+            Style = TryFindResource("SDBackButton") as Style
+        };
+        back.Click += backHandler;
+        header.Children.Add(back);
+        return header;
+    }
+
+    /// <summary>
+    /// Start page of the wizard: one card per music direction, each running that direction's own
+    /// handler. Built once; a language change removes it and builds it again.
+    /// </summary>
+    private void BuildModernStartView()
+    {
+        if (_modernStartView != null) return;
+
+        var body = new StackPanel { MaxWidth = 1160, Margin = new Thickness(24, 40, 24, 24) };
+        // The heading is read from the merged language dictionary, with the German text as
+        // fallback.
+        var title = new TextBlock { Text = LocalizedText("ModernStartTitle", "Wähle deine Musikrichtung"), TextWrapping = TextWrapping.Wrap };
+        StyleDecisionTitle(title);
+        body.Children.Add(title);
+
+        var choices = new UniformGrid { Columns = 2, Margin = new Thickness(0, 18, 0, 0) };
+        body.Children.Add(choices);
+        foreach (var (direction, handler) in new (string, RoutedEventHandler)[]
+        {
+            ("Action", ActionButton_Click),
+            ("Drama", DramaButton_Click),
+            ("Historisch", HistoricalButton_Click),
+            ("Mystery", MysteryButton_Click),
+            ("Documentary", DocumentaryButton_Click),
+            ("Fantasy", FantasyButton_Click)
+        })
+        {
+            // The label comes from the genre names of the result profile, so it follows the
+            // selected language.
+            var card = new Button
+            {
+                Style = TryFindResource("SDBackButton") as Style,
+                Content = new StackPanel { Children = { new TextBlock { Text = ResultProfileValue(direction).ToUpperInvariant(), FontSize = 16, FontWeight = FontWeights.SemiBold } } }
+            };
+            StyleDecisionCard(card);
+            card.Click += handler;
+            choices.Children.Add(card);
+        }
+
+        _modernStartView = CreateModernWizardPage(body);
+    }
+
+    private void ShowModernStartView()
+    {
+        BuildModernStartView();
+        if (_modernStartView != null)
+            _modernStartView.Visibility = Visibility.Visible;
+    }
+
+    private void HideModernStartView()
+    {
+        if (_modernStartView != null)
+            _modernStartView.Visibility = Visibility.Collapsed;
+    }
+
+    /// <summary>
+    /// Mood page for the chosen music direction. Its cards take the labels and tags that
+    /// ConfigureMoodViewForMusicDirection wrote into btnMood1-6, so it must run first; collapsed
+    /// buttons give no card.
+    /// </summary>
+    private void BuildModernMoodView()
+    {
+        if (_modernMoodView != null) return;
+
+        var body = new StackPanel { MaxWidth = 1160, Margin = new Thickness(24, 0, 24, 24) };
+        var header = CreateModernWizardHeader(SizeUi("←  ZURÜCK"), BackToStartButton_Click);
+        // The mood page is left only once a mood is chosen; otherwise the forward handler shows
+        // its message and the page stays.
+        AddForwardButton(header, "WEITER ZU KLANGREFERENZEN →", (sender, e) =>
+        {
+            ForwardToReferenceButton_Click(sender, e);
+            if (HasSelection(_ausgewaehlteWirkung)) HideModernMoodView();
+        }, 285);
+        body.Children.Add(header);
+
+        body.Children.Add(new TextBlock { Text = MoodUi("step"), FontSize = 13, FontWeight = FontWeights.Bold, Foreground = Brushes.DeepSkyBlue, HorizontalAlignment = HorizontalAlignment.Center });
+        _modernMoodTitle = new TextBlock { Text = MoodUi("title").Replace("{genre}", MoodGenre(_ausgewaehlteMusikrichtung)), TextWrapping = TextWrapping.Wrap };
+        StyleDecisionTitle(_modernMoodTitle);
+        body.Children.Add(_modernMoodTitle);
+        var subtitle = new TextBlock { Text = MoodUi("subtitle"), TextWrapping = TextWrapping.Wrap };
+        StyleDecisionSubtitle(subtitle);
+        body.Children.Add(subtitle);
+
+        var cards = new UniformGrid { Columns = 2 };
+        foreach (var mood in new[] { btnMood1, btnMood2, btnMood3, btnMood4, btnMood5, btnMood6 })
+        {
+            if (mood.Visibility != Visibility.Visible) continue;
+            var tag = mood.Tag?.ToString() ?? string.Empty;
+            // The label is the first text of the card content that ConfigureMoodButton built, so
+            // it is already in the selected language.
+            var label = ((mood.Content as Grid)?.Children.OfType<StackPanel>().FirstOrDefault()?.Children.OfType<TextBlock>().FirstOrDefault())?.Text ?? tag;
+            cards.Children.Add(CreateModernMoodCard(label, tag, MoodDescription(tag, GetMoodDescription(tag))));
+        }
+        body.Children.Add(cards);
+
+        _modernMoodStatus = new TextBlock { Text = MoodUi("status") + " " + ResultProfileValue(_ausgewaehlteMusikrichtung), TextWrapping = TextWrapping.Wrap };
+        StyleDecisionStatus(_modernMoodStatus);
+        body.Children.Add(_modernMoodStatus);
+        _modernMoodFooter = new StackPanel { Margin = new Thickness(0, 18, 0, 0) };
+        _modernMoodFooter.Children.Add(new TextBlock { Text = MoodUi("footer"), FontSize = 12, Foreground = new SolidColorBrush(Color.FromRgb(201, 177, 139)), HorizontalAlignment = HorizontalAlignment.Center });
+        body.Children.Add(_modernMoodFooter);
+
+        _modernMoodView = CreateModernWizardPage(body);
+    }
+
+    /// <summary>
+    /// The cards depend on the direction chosen last, so the page is built anew each time it is
+    /// shown, as the reference page is.
+    /// </summary>
+    private void ShowModernMoodView()
+    {
+        if (_modernMoodView?.Parent is Panel panel)
+            panel.Children.Remove(_modernMoodView);
+        _modernMoodView = null;
+        BuildModernMoodView();
+        if (_modernMoodView != null)
+            _modernMoodView.Visibility = Visibility.Visible;
+    }
+
+    private void HideModernMoodView()
+    {
+        if (_modernMoodView != null)
+            _modernMoodView.Visibility = Visibility.Collapsed;
+    }
+
+    /// <summary>
     /// Matching is done in order on substrings of the lowercased, trimmed tag, so the first hit
     /// wins; for example, "heroisch-bedrohlich" maps to the hero icon. Null, empty or unknown tags
     /// fall back to the spannend icon.
@@ -490,20 +659,7 @@ public partial class MainWindow
             Tag = "IntroSkipButton"
         };
 
-        introButton.Click += (_, _) =>
-        {
-            // Setting the flag first marks the intro as done before any view changes take effect.
-            // The welcome is queued through the dispatcher so it runs after these visibility
-            // changes are processed.
-            _cinematicIntroFinished = true;
-            if (_cinematicIntroView != null)
-            {
-                _cinematicIntroView.Visibility = Visibility.Collapsed;
-            }
-            StartView.Visibility = Visibility.Collapsed;
-            HideModernStartView();
-            Dispatcher.BeginInvoke(new Action(ShowFirstRunWelcomeIfNeeded));
-        };
+        introButton.Click += (_, _) => FinishCinematicIntro();
         // The skip button is added last, so it sits above both the video and the final screen.
         introLayer.Children.Add(introButton);
 
@@ -587,6 +743,72 @@ public partial class MainWindow
         {
             WriteCrashTrace("MAINWINDOW102: Finalscreen konnte nicht geladen werden: " + ex.Message);
         }
+    }
+
+    /// <summary>
+    /// Plays the intro media from beside the program, found the way the final screen is: the
+    /// Assets/Intro folder first, then the application base directory. Without a file there is
+    /// nothing to play, and the final screen is shown at once.
+    /// </summary>
+    private void PlayCinematicIntroAudio()
+    {
+        if (_cinematicIntroAudio == null) return;
+
+        var baseDir = AppContext.BaseDirectory;
+        var introMediaCandidates = new[]
+        {
+            Path.Combine(baseDir, "Assets", "Intro", "BrimeNex_Intro_2050.wav"),
+            Path.Combine(baseDir, "BrimeNex_Intro_2050.wav")
+        };
+        string? introMediaPath = introMediaCandidates.FirstOrDefault(File.Exists);
+
+        if (introMediaPath == null)
+        {
+            WriteCrashTrace("Intro-Medium nicht gefunden. Der Finalscreen wird direkt gezeigt. Erwartet: BrimeNex_Intro_2050.wav");
+            RevealCinematicIntroFinalState();
+            return;
+        }
+
+        // MediaEnded then leads to the final screen.
+        _cinematicIntroAudio.Source = new Uri(introMediaPath, UriKind.Absolute);
+        _cinematicIntroAudio.Play();
+    }
+
+    /// <summary>
+    /// The reverse of the reset in ShowCinematicIntroView: the final screen with „WEITER →“ takes
+    /// the place of the media and the skip button.
+    /// </summary>
+    private void RevealCinematicIntroFinalState()
+    {
+        if (_cinematicIntroView == null) return;
+
+        var finalScreen = FindVisualChildByTag<Grid>(_cinematicIntroView, "IntroFinalScreen");
+        var introSkipButton = FindVisualChildByTag<Button>(_cinematicIntroView, "IntroSkipButton");
+        if (finalScreen != null) finalScreen.Visibility = Visibility.Visible;
+        if (introSkipButton != null) introSkipButton.Visibility = Visibility.Collapsed;
+
+        if (_cinematicIntroAudio != null)
+        {
+            _cinematicIntroAudio.Visibility = Visibility.Collapsed;
+        }
+    }
+
+    /// <summary>
+    /// Leaves the intro, from „WEITER →“ on the final screen and from „INTRO ÜBERSPRINGEN →“.
+    /// </summary>
+    private void FinishCinematicIntro()
+    {
+        // Setting the flag first marks the intro as done before any view changes take effect.
+        // The welcome is queued through the dispatcher so it runs after these visibility
+        // changes are processed.
+        _cinematicIntroFinished = true;
+        if (_cinematicIntroView != null)
+        {
+            _cinematicIntroView.Visibility = Visibility.Collapsed;
+        }
+        StartView.Visibility = Visibility.Collapsed;
+        HideModernStartView();
+        Dispatcher.BeginInvoke(new Action(ShowFirstRunWelcomeIfNeeded));
     }
 
 }

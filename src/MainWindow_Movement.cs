@@ -158,6 +158,109 @@ namespace BrimeNex
         }
 
         /// <summary>
+        /// Size page for the chosen direction. Titles, descriptions and tags are the ones that
+        /// ConfigureAttributeViewsForMusicDirection wrote into txtSizePageTitle/Subtitle and
+        /// btnSize1-4, shown through SizeUi in the selected language.
+        /// </summary>
+        private void BuildModernSizeView()
+        {
+            if (_modernSizeView != null) return;
+
+            // The page is built anew on every show, but the language hook is added only once.
+            if (!_modernSizeLanguageHooked)
+            {
+                LanguagePicker.SelectionChanged += ModernSizeLanguageChanged;
+                _modernSizeLanguageHooked = true;
+            }
+
+            var body = new StackPanel { MaxWidth = 1160, Margin = new Thickness(24, 0, 24, 24) };
+            // Back and forward run the handlers of the XAML size page, then this page is hidden; a
+            // forward press without a size keeps it open with the handler's message.
+            var header = CreateModernWizardHeader(SizeUi("←  ZURÜCK"), (sender, e) =>
+            {
+                BackToActionButton_Click(sender, e);
+                HideModernSizeView();
+            });
+            AddForwardButton(header, "WEITER ZUR BEWEGUNG →", (sender, e) =>
+            {
+                ForwardToMotionButton_Click(sender, e);
+                if (HasSelection(_ausgewaehlteGroesse)) HideModernSizeView();
+            }, 240);
+            body.Children.Add(header);
+
+            var title = new TextBlock { Text = SizeUi(txtSizePageTitle.Text), TextWrapping = TextWrapping.Wrap };
+            StyleDecisionTitle(title);
+            body.Children.Add(title);
+            var subtitle = new TextBlock { Text = SizeUi(txtSizePageSubtitle.Text), TextWrapping = TextWrapping.Wrap };
+            StyleDecisionSubtitle(subtitle);
+            body.Children.Add(subtitle);
+
+            var cards = new System.Windows.Controls.Primitives.UniformGrid { Columns = 2 };
+            foreach (var source in new[] { btnSize1, btnSize2, btnSize3, btnSize4 })
+            {
+                var texts = (source.Content as StackPanel)?.Children.OfType<TextBlock>().ToList() ?? new List<TextBlock>();
+                var card = new Button
+                {
+                    Style = TryFindResource("SDBackButton") as Style,
+                    Content = new StackPanel
+                    {
+                        Children =
+                        {
+                            new TextBlock { FontSize = 16, FontWeight = FontWeights.SemiBold },
+                            new TextBlock { FontSize = 12, TextWrapping = TextWrapping.Wrap }
+                        }
+                    }
+                };
+                // ConfigureChoiceButton sets the Tag that SizeButton_Click reads.
+                ConfigureChoiceButton(card,
+                    SizeUi(texts.Count > 0 ? texts[0].Text : string.Empty),
+                    source.Tag?.ToString() ?? string.Empty,
+                    SizeUi(texts.Count > 1 ? texts[1].Text : string.Empty),
+                    source.Visibility == Visibility.Visible);
+                StyleDecisionCard(card);
+                // SizeButton_Click opens the motion page but leaves this page open, so it is
+                // hidden here.
+                card.Click += (sender, e) =>
+                {
+                    SizeButton_Click(sender, e);
+                    HideModernSizeView();
+                };
+                cards.Children.Add(card);
+            }
+            body.Children.Add(cards);
+
+            var status = new TextBlock
+            {
+                Text = SizeUi("Musikrichtung:") + " " + SizeUi(_ausgewaehlteMusikrichtung) + "   •   " + SizeUi("Wirkung:") + " " + SizeUi(_ausgewaehlteWirkung),
+                TextWrapping = TextWrapping.Wrap
+            };
+            StyleDecisionStatus(status);
+            body.Children.Add(status);
+
+            _modernSizeView = CreateModernWizardPage(body);
+        }
+
+        /// <summary>
+        /// The page depends on the direction, the mood and the language, so it is built anew each
+        /// time it is shown.
+        /// </summary>
+        private void ShowModernSizeView()
+        {
+            if (_modernSizeView?.Parent is Panel panel)
+                panel.Children.Remove(_modernSizeView);
+            _modernSizeView = null;
+            BuildModernSizeView();
+            if (_modernSizeView != null)
+                _modernSizeView.Visibility = Visibility.Visible;
+        }
+
+        private void HideModernSizeView()
+        {
+            if (_modernSizeView != null)
+                _modernSizeView.Visibility = Visibility.Collapsed;
+        }
+
+        /// <summary>
         /// Rewrites every TextBlock in MotionView into the selected language, then rebuilds the
         /// summary of earlier choices. It can be called repeatedly because each pass starts from
         /// the cached German text.
@@ -250,5 +353,12 @@ namespace BrimeNex
                 txtMotionSelection.Text = "\u00A0\u00A0\u00A0" + labels[0] + " " + TranslateSel(_ausgewaehlteMusikrichtung, lang) + "   •   " + labels[1] + " " + TranslateSel(_ausgewaehlteWirkung, lang) + "   •   " + labels[2] + " " + TranslateSel(_ausgewaehlteGroesse, lang);
             }
         }
+
+        /// <summary>
+        /// Translates a stored German selection value. TranslateSpeedValue covers moods, sizes,
+        /// motion and tempo, ResultProfileValue the music directions it lacks; a value that either
+        /// one has already translated passes the other unchanged.
+        /// </summary>
+        private string TranslateSel(string value, string lang) => ResultProfileValue(TranslateSpeedValue(value, lang));
     }
 }
