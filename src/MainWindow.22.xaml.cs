@@ -424,12 +424,6 @@ public partial class MainWindow : Window
             _recommendationResultTab.Header = ResultUiText("KI-BERATUNG");
     }
     /// <summary>
-    /// The re-render of the modern size page that a language change queues; it redraws the page
-    /// only while it is still visible when the queued call runs.
-    /// </summary>
-    private Action go => RefreshModernViewAfterLanguageChange;
-
-    /// <summary>
     /// The plain tempo and density pages are refreshed at once. The result pages are queued at
     /// Background priority, so they run after the current selection change and layout work.
     /// </summary>
@@ -467,6 +461,6 @@ public partial class MainWindow : Window
 
         // The modern size view is only refreshed while it is visible.
         if (_modernSizeView is null || _modernSizeView.Visibility != Visibility.Visible) return;
-        Dispatcher.BeginInvoke(go, DispatcherPriority.Background);
+        Dispatcher.BeginInvoke(RefreshModernViewAfterLanguageChange, DispatcherPriority.Background);
     }
 }
