@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Media;
 
 namespace BrimeNex
@@ -143,11 +142,7 @@ namespace BrimeNex
 
             // Header: title in the result page's brand style, then the intro.
             page.Children.Add(new TextBlock { Text = AiAdviceUi("●  INTERAKTIVE BERATUNG"), Foreground = green, FontSize = 11, FontWeight = FontWeights.Bold });
-            var title = new TextBlock { Foreground = Brushes.DeepSkyBlue, FontSize = 22, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 4, 0, 6) };
-            title.Inlines.Add(new Run("OrchaStra"));
-            title.Inlines.Add(new Run("IQ") { Foreground = new SolidColorBrush(Color.FromRgb(255, 153, 0)) });
-            title.Inlines.Add(new Run(AiAdviceUi(" / KI-EMPFEHLUNG")));
-            page.Children.Add(title);
+            page.Children.Add(new TextBlock { Text = "BrimeNex" + AiAdviceUi(" / KI-EMPFEHLUNG"), Foreground = Brushes.DeepSkyBlue, FontSize = 22, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 4, 0, 6) });
             page.Children.Add(Paragraph(AiAdviceUi("CORTEX liefert die belastbare Vorauswahl. Hier entscheidest du, welche Richtung und welche konkreten Klangfarben du wirklich übernehmen möchtest."), Brushes.LightGray, 13));
 
             // Decision summary: caption, state sentence, chosen direction and the role counter.
