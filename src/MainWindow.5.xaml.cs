@@ -24,6 +24,18 @@ namespace BrimeNex
             // three use English keys.
             bool isHistorical = _ausgewaehlteMusikrichtung.Equals("Historisch", StringComparison.OrdinalIgnoreCase);
 
+            // The texts set below are the German source of the language refresh, so its cached
+            // originals of these TextBlocks are dropped and read again on the next refresh.
+            var rewritten = new[] { txtMotionPageTitle, txtMotionPageSubtitle, txtTempoPageTitle, txtTempoPageSubtitle, txtDensityPageTitle, txtDensityPageSubtitle }
+                .Concat(new[] { btnMotion1, btnMotion2, btnMotion3, btnMotion4, btnMotion5, btnMotion6, btnTempo1, btnTempo2, btnTempo3, btnTempo4, btnDensity1, btnDensity2, btnDensity3, btnDensity4 }
+                    .SelectMany(button => (button.Content as StackPanel)?.Children.OfType<TextBlock>() ?? Enumerable.Empty<TextBlock>()));
+            foreach (var textBlock in rewritten)
+            {
+                _motionOriginalText.Remove(textBlock);
+                _tempoOriginalText.Remove(textBlock);
+                _densityOriginalText.Remove(textBlock);
+            }
+
             if (isFantasy)
             {
                 txtSizePageTitle.Text = "Wie groß soll deine Fantasy-Welt klingen?";

@@ -371,6 +371,9 @@ namespace BrimeNex
                 $"Größe: {_ausgewaehlteGroesse}   •   " +
                 $"Bewegung: {_ausgewaehlteBewegung}   •   " +
                 $"Tempo: {_ausgewaehltesTempo} ({_ausgewaehlterBpmBereich})";
+
+            // As on the motion and tempo steps, the page now shown follows the selected language.
+            Dispatcher.BeginInvoke(new Action(RefreshDensityLanguage), System.Windows.Threading.DispatcherPriority.Background);
         }
 
         private void DensityButton_Click(object sender, RoutedEventArgs e)

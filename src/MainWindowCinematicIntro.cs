@@ -802,6 +802,7 @@ public partial class MainWindow
         // The welcome is queued through the dispatcher so it runs after these visibility
         // changes are processed.
         _cinematicIntroFinished = true;
+        _cinematicIntroAudio?.Stop();
         if (_cinematicIntroView != null)
         {
             _cinematicIntroView.Visibility = Visibility.Collapsed;

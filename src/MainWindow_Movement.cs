@@ -322,8 +322,8 @@ namespace BrimeNex
                 if(tb == txtMotionSelection) continue;
                 // The first text seen for each TextBlock is kept as the German source, so every
                 // later language switch translates from the original and never from an already
-                // translated string. TextBlocks whose Text is changed elsewhere afterwards still
-                // translate from the cached original.
+                // translated string. ConfigureAttributeViewsForMusicDirection drops the entries of
+                // the texts it rewrites for another music direction.
                 if(!_motionOriginalText.TryGetValue(tb, out var original)){ original=tb.Text; _motionOriginalText[tb]=original; }
                 string txt=original;
                 for(int i=0;i<tradeAll.Length;i++) txt=txt.Replace(tradeAll[i], $"\uE000{i}\uE001");
