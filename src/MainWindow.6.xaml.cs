@@ -338,9 +338,9 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// The technical tab: raw data, the engine output with the database controls, the engine
-    /// diagnosis and the coverage analysis as sub-tabs. The engine output stays at index 1, where
-    /// SelectTechnicalResultTab leads.
+    /// The technical tab: raw data with the library diagnosis cards, the engine output with the
+    /// database controls and the coverage analysis as sub-tabs. The engine output stays at index
+    /// 1, where SelectTechnicalResultTab leads.
     /// </summary>
     private Grid BuildTechnicalResultPage()
     {
@@ -359,7 +359,6 @@ public partial class MainWindow : Window
         };
         _aiAnalysisTabs.Items.Add(CreateAnalysisTab(TechnicalUiText("ROHDATEN"), Host(BuildRawDataTabContent())));
         _aiAnalysisTabs.Items.Add(CreateAnalysisTab(TechnicalUiText("TECHNISCHE AUSGABE"), Host(BuildTechnicalOutputTabContent())));
-        _aiAnalysisTabs.Items.Add(CreateAnalysisTab(TechnicalUiText("ENGINE-DIAGNOSE"), Host(BuildEngineTabContent())));
         _aiAnalysisTabs.Items.Add(CreateAnalysisTab("COVERAGE & GAP", Host(BuildCoverageTabContent())));
         _aiAnalysisTabs.SelectedIndex = 0;
 
