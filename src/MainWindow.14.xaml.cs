@@ -138,6 +138,18 @@ namespace BrimeNex
                 Cursor = System.Windows.Input.Cursors.Hand
             };
 
+            // The gold frame of the decision summary and of the chosen direction's advice.
+            Border DecisionPanel(UIElement child, Thickness margin) => new Border
+            {
+                Background = new SolidColorBrush(Color.FromRgb(24, 22, 17)),
+                BorderBrush = new SolidColorBrush(Color.FromRgb(94, 76, 31)),
+                BorderThickness = new Thickness(1),
+                CornerRadius = new CornerRadius(9),
+                Padding = new Thickness(16, 12, 16, 12),
+                Margin = margin,
+                Child = child
+            };
+
             var page = new StackPanel { Margin = new Thickness(4, 0, 4, 24) };
 
             // Header: title in the result page's brand style, then the intro.
@@ -162,16 +174,7 @@ namespace BrimeNex
             counter.Children.Add(new TextBlock { Text = AiAdviceUi("ROLLEN ENTSCHIEDEN"), Foreground = muted, FontSize = 9.5, FontWeight = FontWeights.Bold, HorizontalAlignment = HorizontalAlignment.Right });
             Grid.SetColumn(counter, 1);
             summaryGrid.Children.Add(counter);
-            page.Children.Add(new Border
-            {
-                Background = new SolidColorBrush(Color.FromRgb(24, 22, 17)),
-                BorderBrush = new SolidColorBrush(Color.FromRgb(94, 76, 31)),
-                BorderThickness = new Thickness(1),
-                CornerRadius = new CornerRadius(9),
-                Padding = new Thickness(16, 12, 16, 12),
-                Margin = new Thickness(0, 8, 0, 4),
-                Child = summaryGrid
-            });
+            page.Children.Add(DecisionPanel(summaryGrid, new Thickness(0, 8, 0, 4)));
 
             var finalState = new TextBlock { Foreground = Brushes.White, FontSize = 13, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 6, 0, 0) };
 
@@ -257,16 +260,7 @@ namespace BrimeNex
             var directionPanel = new StackPanel();
             directionPanel.Children.Add(directionTitle);
             directionPanel.Children.Add(directionAdvice);
-            page.Children.Add(new Border
-            {
-                Background = new SolidColorBrush(Color.FromRgb(24, 22, 17)),
-                BorderBrush = new SolidColorBrush(Color.FromRgb(94, 76, 31)),
-                BorderThickness = new Thickness(1),
-                CornerRadius = new CornerRadius(9),
-                Padding = new Thickness(16, 12, 16, 12),
-                Margin = new Thickness(0, 12, 0, 0),
-                Child = directionPanel
-            });
+            page.Children.Add(DecisionPanel(directionPanel, new Thickness(0, 12, 0, 0)));
             ShowDirection();
 
             // 2. Instrumentation: per group one card per role.
