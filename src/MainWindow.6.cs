@@ -203,17 +203,183 @@ namespace BrimeNex
         }
 
         /// <summary>
-        /// The reference list of the chosen music direction: the drama list for Drama, the action
-        /// list for Action. The other directions have no list, so they get none and their
-        /// reference page offers only the own path.
+        /// The reference list of the chosen music direction, one list for each of the six
+        /// directions. A direction without a list gets none, and its reference page offers only
+        /// the own path.
         /// </summary>
         private IEnumerable<ProfessionalReference> GetActionProfessionalReferences()
         {
-            if (_ausgewaehlteMusikrichtung.Equals("Drama", StringComparison.OrdinalIgnoreCase))
-                return GetDramaProfessionalReferences();
-            return _ausgewaehlteMusikrichtung.Equals("Action", StringComparison.OrdinalIgnoreCase)
-                ? GetActionProfessionalReferencesCore()
-                : Array.Empty<ProfessionalReference>();
+            return _ausgewaehlteMusikrichtung.ToLowerInvariant() switch
+            {
+                "drama" => GetDramaProfessionalReferences(),
+                "action" => GetActionProfessionalReferencesCore(),
+                "historisch" => GetHistoricalProfessionalReferences(),
+                "mystery" => GetMysteryProfessionalReferences(),
+                "documentary" => GetDocumentaryProfessionalReferences(),
+                "fantasy" => GetFantasyProfessionalReferences(),
+                _ => Array.Empty<ProfessionalReference>()
+            };
+        }
+
+        /// <summary>
+        /// The three references of the historical direction, whatever the effect.
+        /// </summary>
+        private IEnumerable<ProfessionalReference> GetHistoricalProfessionalReferences()
+        {
+            return
+            [
+                new ProfessionalReference
+                {
+                    Composer = "PATRICK DOYLE",
+                    Character = "Edel · Dramatisch · Melodisch",
+                    Learn = "Achte auf ausdrucksstarke Themen, einen reichen Streichersatz und darauf, wie orchestrale Farben das historische Drama tragen, ohne die Melodie zu überdecken.",
+                    Track1 = "Henry V – Non Nobis, Domine",
+                    Track1Url = BuildYouTubeSearchUrl("Patrick Doyle Non Nobis Domine Henry V official soundtrack"),
+                    Track2 = "Sense and Sensibility – My Father's Favourite",
+                    Track2Url = BuildYouTubeSearchUrl("Patrick Doyle My Father's Favourite Sense and Sensibility soundtrack")
+                },
+                new ProfessionalReference
+                {
+                    Composer = "JOHN DEBNEY",
+                    Character = "Episch · Kraftvoll · Orchestral",
+                    Learn = "Achte darauf, wie Blechbläser, Percussion und breite Streicher eine monumentale Wirkung aufbauen und dabei eine klare musikalische Richtung behalten.",
+                    Track1 = "The Passion of the Christ – Resurrection",
+                    Track1Url = BuildYouTubeSearchUrl("John Debney Resurrection The Passion of the Christ official soundtrack"),
+                    Track2 = "Cutthroat Island – Main Title",
+                    Track2Url = BuildYouTubeSearchUrl("John Debney Cutthroat Island Main Title soundtrack")
+                },
+                new ProfessionalReference
+                {
+                    Composer = "JAMES HORNER",
+                    Character = "Emotional · Weit · Erhebend",
+                    Learn = "Achte auf lange melodische Bögen und darauf, wie persönliche Emotion schrittweise orchestrale Größe bekommt. Die Steigerung bleibt melodisch begründet und wirkt deshalb menschlich statt martialisch.",
+                    Track1 = "Legends of the Fall – The Ludlows",
+                    Track1Url = BuildYouTubeSearchUrl("James Horner The Ludlows Legends of the Fall official soundtrack"),
+                    Track2 = "Glory – Charging Fort Wagner",
+                    Track2Url = BuildYouTubeSearchUrl("James Horner Charging Fort Wagner Glory soundtrack")
+                }
+            ];
+        }
+
+        /// <summary>
+        /// The three references of the mystery direction, whatever the effect.
+        /// </summary>
+        private IEnumerable<ProfessionalReference> GetMysteryProfessionalReferences()
+        {
+            return
+            [
+                new ProfessionalReference
+                {
+                    Composer = "JAMES NEWTON HOWARD",
+                    Character = "Atmosphärisch · Psychologisch · Dunkel",
+                    Learn = "Achte auf feine Streichertexturen, zarte Holzbläser und harmonische Verschiebungen, die die Ungewissheit aufrechterhalten.",
+                    Track1 = "The Sixth Sense – Malcolm Is Dead",
+                    Track1Url = BuildYouTubeSearchUrl("James Newton Howard Malcolm Is Dead The Sixth Sense soundtrack"),
+                    Track2 = "The Village – The Gravel Road",
+                    Track2Url = BuildYouTubeSearchUrl("James Newton Howard The Gravel Road The Village official soundtrack")
+                },
+                new ProfessionalReference
+                {
+                    Composer = "JÓHANN JÓHANNSSON",
+                    Character = "Minimalistisch · Angespannt · Textural",
+                    Learn = "Achte auf langsam sich verändernde Texturen, zurückhaltende Motive und die dramatische Kraft der Wiederholung.",
+                    Track1 = "Prisoners – The Lord's Prayer",
+                    Track1Url = BuildYouTubeSearchUrl("Jóhann Jóhannsson The Lord's Prayer Prisoners soundtrack"),
+                    Track2 = "Arrival – Heptapod B",
+                    Track2Url = BuildYouTubeSearchUrl("Jóhann Jóhannsson Heptapod B Arrival official soundtrack")
+                },
+                new ProfessionalReference
+                {
+                    Composer = "HILDUR GUÐNADÓTTIR",
+                    Character = "Dunkel · Intim · Experimentell",
+                    Learn = "Achte darauf, wie rohe Instrumentalfarben, Stille und allmähliche Veränderungen psychologische Spannung erzeugen.",
+                    Track1 = "Chernobyl – Bridge of Death",
+                    Track1Url = BuildYouTubeSearchUrl("Hildur Guðnadóttir Bridge of Death Chernobyl official soundtrack"),
+                    Track2 = "Chernobyl – Vichnaya Pamyat",
+                    Track2Url = BuildYouTubeSearchUrl("Hildur Guðnadóttir Vichnaya Pamyat Chernobyl soundtrack")
+                }
+            ];
+        }
+
+        /// <summary>
+        /// The three references of the documentary direction, whatever the effect.
+        /// </summary>
+        private IEnumerable<ProfessionalReference> GetDocumentaryProfessionalReferences()
+        {
+            return
+            [
+                new ProfessionalReference
+                {
+                    Composer = "GEORGE FENTON",
+                    Character = "Natürlich · Lyrisch · Beobachtend",
+                    Learn = "Achte auf die transparente Orchestrierung und darauf, wie instrumentale Farben die Bilder tragen, ohne sie zu dominieren.",
+                    Track1 = "Planet Earth – Main Title",
+                    Track1Url = BuildYouTubeSearchUrl("George Fenton Planet Earth Main Title official soundtrack"),
+                    Track2 = "Frozen Planet – Main Title",
+                    Track2Url = BuildYouTubeSearchUrl("George Fenton Frozen Planet Main Title soundtrack")
+                },
+                new ProfessionalReference
+                {
+                    Composer = "ALEX HEFFES",
+                    Character = "Cinematic · Warm · Weit",
+                    Learn = "Achte auf die Balance zwischen intimen melodischen Ideen, orchestraler Farbe und einer allmählichen dramatischen Steigerung.",
+                    Track1 = "Touching the Void",
+                    Track1Url = BuildYouTubeSearchUrl("Alex Heffes Touching the Void soundtrack"),
+                    Track2 = "One Day in September",
+                    Track2Url = BuildYouTubeSearchUrl("Alex Heffes One Day in September soundtrack")
+                },
+                new ProfessionalReference
+                {
+                    Composer = "STEVEN PRICE",
+                    Character = "Rhythmisch · Immersiv · Modern",
+                    Learn = "Achte auf das Zusammenspiel orchestraler Ebenen, elektronischer Texturen und einer sorgfältig kontrollierten Vorwärtsbewegung.",
+                    Track1 = "Our Planet – Our Planet",
+                    Track1Url = BuildYouTubeSearchUrl("Steven Price Our Planet official soundtrack"),
+                    Track2 = "Gravity – Shenzhou",
+                    Track2Url = BuildYouTubeSearchUrl("Steven Price Shenzhou Gravity official soundtrack")
+                }
+            ];
+        }
+
+        /// <summary>
+        /// The three references of the fantasy direction, whatever the effect. HOWARD SHORE is the
+        /// reference that CalculateComposerInfluenceScore rewards for this direction.
+        /// </summary>
+        private IEnumerable<ProfessionalReference> GetFantasyProfessionalReferences()
+        {
+            return
+            [
+                new ProfessionalReference
+                {
+                    Composer = "HOWARD SHORE",
+                    Character = "Mythisch · Thematisch · Orchestral",
+                    Learn = "Achte darauf, wie wiederkehrende Themen, Instrumentenfamilien und harmonische Farben eine geschlossene musikalische Welt erschaffen.",
+                    Track1 = "The Fellowship of the Ring – Concerning Hobbits",
+                    Track1Url = BuildYouTubeSearchUrl("Howard Shore Concerning Hobbits official soundtrack"),
+                    Track2 = "The Fellowship of the Ring – The Breaking of the Fellowship",
+                    Track2Url = BuildYouTubeSearchUrl("Howard Shore The Breaking of the Fellowship official soundtrack")
+                },
+                new ProfessionalReference
+                {
+                    Composer = "JOHN WILLIAMS",
+                    Character = "Sinfonisch · Thematisch · Abenteuerlich",
+                    Learn = "Achte auf einprägsame Themen, präzise verteilte Rollen im Orchester und den dramatischen Kontrast zwischen den Instrumentengruppen.",
+                    Track1 = "Harry Potter and the Philosopher's Stone – Hedwig's Theme",
+                    Track1Url = BuildYouTubeSearchUrl("John Williams Hedwig's Theme official soundtrack"),
+                    Track2 = "Hook – Flight to Neverland",
+                    Track2Url = BuildYouTubeSearchUrl("John Williams Flight to Neverland Hook soundtrack")
+                },
+                new ProfessionalReference
+                {
+                    Composer = "DANNY ELFMAN",
+                    Character = "Fantastisch · Verspielt · Dunkel",
+                    Learn = "Achte auf den Kontrast zwischen verspielten Motiven, ungewöhnlichen Orchesterfarben und dunkleren harmonischen Wendungen.",
+                    Track1 = "Edward Scissorhands – Ice Dance",
+                    Track1Url = BuildYouTubeSearchUrl("Danny Elfman Ice Dance Edward Scissorhands official soundtrack"),
+                    Track2 = "Alice in Wonderland – Alice's Theme",
+                    Track2Url = BuildYouTubeSearchUrl("Danny Elfman Alice's Theme Alice in Wonderland official soundtrack")
+                }
+            ];
         }
 
         /// <summary>
