@@ -51,8 +51,8 @@ namespace BrimeNex
                 List<ScorePatchResult> patches = LoadScoredPatches();
                 WriteCrashTrace("LoadDatabaseRecommendations: LoadScoredPatches ENDE | Count=" + patches.Count + ".");
 
-                // An empty patch list ends the report here, so the library ranking, the plan and
-                // _latestOrchestrationPlan are left as they were from the previous run.
+                // An empty patch list ends the report here, before the library ranking and the
+                // plan; for the result view, UpdateResultView has already cleared the previous plan.
                 if (patches.Count == 0)
                 {
                     return $"Keine passenden Patches für '{_ausgewaehlteMusikrichtung}' gefunden.";

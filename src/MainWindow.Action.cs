@@ -499,6 +499,8 @@ namespace BrimeNex
             _lastAiRecommendationPlan.Clear();
             _lastAiRecommendationPatches.Clear();
             _latestOrchestrationPlan.Clear();
+            GetOrchestrationPlanPanel()?.Children.Clear();
+            txtOrchestrationPlanStatus.Text = string.Empty;
 
             txtResultMusicType.Text = _ausgewaehlteMusikrichtung;
             txtResultMood.Text = _ausgewaehlteWirkung;

@@ -149,8 +149,8 @@ namespace BrimeNex
 
 
         // F10 is handled only while a test is running; at any other time the key passes through
-        // untouched.
-        if (e.Key == Key.F10)
+        // untouched. WPF reports F10 as Key.System, with the key itself in SystemKey.
+        if ((e.Key == Key.System ? e.SystemKey : e.Key) == Key.F10)
         {
             if (_genreFullTestRunning)
             {

@@ -88,8 +88,8 @@ public partial class MainWindow : Window
 
     /// <summary>
     /// Shows the modal language dialog on first launch. Returns false without showing anything when
-    /// the marker exists (unless previewing) or a dialog is already open, and true once the dialog
-    /// has been shown and closed.
+    /// the marker exists (unless previewing), a dialog is already open or the preview has been
+    /// shown once, and true once the dialog has been shown and closed.
     /// </summary>
     private bool ShowInitialLanguageWelcomeIfNeeded()
     {
@@ -97,7 +97,7 @@ public partial class MainWindow : Window
         // preview the dialog is shown even when the marker exists, and nothing is written.
         bool preview = Array.Exists(Environment.GetCommandLineArgs(), a => string.Equals(a, "--preview-language-welcome", StringComparison.OrdinalIgnoreCase));
         // The open flag guards against re-entry, since ShowDialog pumps messages while the dialog
-        // is up and this method could be reached again.
+        // is up and this method could be reached again. After a preview it stays set.
         if ((File.Exists(LanguageWelcomeMarkerPath) && !preview) || _languageWelcomeOpen) return false;
         _languageWelcomeOpen = true;
         var dialog = new Window
@@ -200,8 +200,10 @@ public partial class MainWindow : Window
         // Closing the dialog in any way lands here. Without a marker the user left without
         // choosing, so the main window closes too. With a marker, first-run setup is queued
         // through the dispatcher so it starts after this modal loop unwinds rather than inside it.
-        // Preview returns early so it neither closes the app nor starts setup.
-        dialog.Closed += (_, _) => { _languageWelcomeOpen = false; if (preview) return; if (File.Exists(LanguageWelcomeMarkerPath)) Dispatcher.BeginInvoke(new Action(ShowFirstRunWelcomeIfNeeded)); else Close(); };
+        // Preview returns early so it neither closes the app nor starts setup, and before the open
+        // flag is cleared, so the preview shown at Loaded is the only one: the first-run step after
+        // the intro then goes on to the setup page or the music selection as without the switch.
+        dialog.Closed += (_, _) => { if (preview) return; _languageWelcomeOpen = false; if (File.Exists(LanguageWelcomeMarkerPath)) Dispatcher.BeginInvoke(new Action(ShowFirstRunWelcomeIfNeeded)); else Close(); };
         dialog.ShowDialog();
         return true;
     }
