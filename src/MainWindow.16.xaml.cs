@@ -151,7 +151,7 @@ WHERE Musiktyp = ?
                 ("Besetzung", "Solo", 8),
 
                 ("Instrument", "Streicher", 28),
-                ("Instrument", "Blechbäser", 24),
+                ("Instrument", "Blechbläser", 24),
                 ("Instrument", "Percussion", 18),
                 ("Instrument", "Cello", 14),
                 ("Instrument", "Violine", 12),

@@ -857,6 +857,10 @@ StringBuilder output)
                 _ausgewaehlteDichte.Equals(
                     "Dicht",
                     StringComparison.OrdinalIgnoreCase
+                ) ||
+                _ausgewaehlteDichte.Equals(
+                    "Extrem dicht",
+                    StringComparison.OrdinalIgnoreCase
                 );
 
             bool offen =

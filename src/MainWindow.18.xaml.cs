@@ -768,10 +768,10 @@ namespace BrimeNex
             // is used as a single main function.
             if (result.Count == 0 && ranked.Count > 0)
             {
-                // The name is narrower than the test: this checks only movement and tempo, for
-                // every group. So any group with an empty result under Fließend and Langsam stays
-                // empty instead of getting the safety net.
-                var holzbläserSoftActionSlow = _ausgewaehlteBewegung.Equals("Fließend", StringComparison.OrdinalIgnoreCase)
+                // Woodwinds with an empty result under Fließend and Langsam stay empty instead of
+                // getting the safety net.
+                var holzbläserSoftActionSlow = gruppe.Equals("Holzbläser", StringComparison.OrdinalIgnoreCase)
+                                               && _ausgewaehlteBewegung.Equals("Fließend", StringComparison.OrdinalIgnoreCase)
                                                && _ausgewaehltesTempo.Equals("Langsam", StringComparison.OrdinalIgnoreCase);
                 // The Action moderate woodwind case is also left empty rather than filled with an
                 // unrelated top candidate.

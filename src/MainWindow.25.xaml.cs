@@ -396,12 +396,15 @@ public partial class MainWindow
         }
 
         var originalContent = button.Content;
+        // An element can have only one parent, so the button lets go of it before the wrapper
+        // takes it.
+        button.Content = null;
         var cardGrid = new Grid { Tag = "DecisionCard83" };
         cardGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
         // The fixed 86 px column holds the 76 px signature canvas plus its 8 px left margin.
         cardGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(86) });
 
-        var cardTitle = new TextBlock
+        var cardTitle = originalContent as UIElement ?? new TextBlock
         {
             Text = originalContent?.ToString() ?? string.Empty,
             FontSize = 16,

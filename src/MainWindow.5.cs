@@ -1138,7 +1138,7 @@ namespace BrimeNex
                     ),
                     (
                         "Instrument",
-                        "Blechbäser",
+                        "Blechbläser",
                         24
                     ),
                     (
@@ -1261,7 +1261,7 @@ namespace BrimeNex
                     ),
                     (
                         "Instrument",
-                        "Blechbäser",
+                        "Blechbläser",
                         8
                     ),
                     (

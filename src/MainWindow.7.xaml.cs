@@ -254,10 +254,9 @@ public partial class MainWindow : Window
     private static string ResolveKontaktLibraryRootFromPatch(string patchFile, string configuredScanRoot)
     {
         var fullPatch = Path.GetFullPath(patchFile);
-        // Trailing separators are trimmed so the relative path and the combined result do not
-        // depend on whether the setting was saved as "D:\" or "D:".
-        var configuredRoot = Path.GetFullPath(configuredScanRoot)
-            .TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+        // A trailing separator is trimmed so the relative path and the combined result do not
+        // depend on whether the setting was saved as "D:\Libs\" or "D:\Libs"; a drive root keeps it.
+        var configuredRoot = Path.TrimEndingDirectorySeparator(Path.GetFullPath(configuredScanRoot));
 
         // A null directory only comes from a root path; falling back to the root makes the
         // relative path "." and returns the root.

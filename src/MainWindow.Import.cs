@@ -87,7 +87,7 @@ namespace BrimeNex
             // missing. The composite-key comparison in the loss report answers that.
             report.AppendLine($"Rohscan minus impPatches (reine Mengen-Differenz): {(int.TryParse(rawCountText, out int rawCount) ? rawCount : 0) - (int.TryParse(importCountText, out int importCount) ? importCount : 0)}");
             AppendQueryRows(report, connection, "Verdächtige Rohscan-Pfade / Systembereiche",
-                "SELECT TOP 50 * FROM Soundwerk_Libraries_und_Patches WHERE LibraryName LIKE '%RECYCLE%' OR LibraryName LIKE '%System Volume%' OR LibraryName LIKE '.*' OR LibraryName LIKE '$%'", 50);
+                "SELECT TOP 50 * FROM Soundwerk_Libraries_und_Patches WHERE LibraryName LIKE '%RECYCLE%' OR LibraryName LIKE '%System Volume%' OR LibraryName LIKE '.%' OR LibraryName LIKE '$%'", 50);
             report.AppendLine();
 
             report.AppendLine("E. IMPORT → PRODUKTION: NAMENS-/MENGENABGLEICH");

@@ -36,11 +36,12 @@ namespace BrimeNex
             AppendNeuindexStartupTrace($"Konfigurierte Scanroots: {_libraryScanRoots.Count}");
             foreach (var rootTrace in _libraryScanRoots)
                 AppendNeuindexStartupTrace($"ROOT | Exists={Directory.Exists(rootTrace)} | {rootTrace}");
-            // Paths are normalized before Distinct so "D:\Lib" and "D:\Lib\" count as one root;
-            // roots that do not exist right now are left out without notice.
+            // Paths are normalized before Distinct so "D:\Lib" and "D:\Lib\" count as one root,
+            // while a drive root keeps its separator; roots that do not exist right now are left
+            // out without notice.
             var validRoots = _libraryScanRoots
                 .Where(Directory.Exists)
-                .Select(x => Path.GetFullPath(x).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar))
+                .Select(x => Path.TrimEndingDirectorySeparator(Path.GetFullPath(x)))
                 .Distinct(StringComparer.OrdinalIgnoreCase)
                 .ToList();
             AppendNeuindexStartupTrace($"Erreichbare eindeutige Scanroots: {validRoots.Count}");

@@ -127,15 +127,16 @@ public partial class MainWindow : Window
         var choices = new[] { ("de", "🇩🇪", "Deutsch"), ("en", "🇬🇧", "English"), ("fr", "🇫🇷", "Français"), ("es", "🇪🇸", "Español"), ("it", "🇮🇹", "Italiano") };
         var next = new Button { Content = "WEITER / CONTINUE  →", IsEnabled = false, Background = new SolidColorBrush(Color.FromRgb(255, 140, 0)), Foreground = Brushes.White, BorderBrush = new SolidColorBrush(Color.FromRgb(255, 175, 45)), BorderThickness = new Thickness(2), FontSize = 17, FontWeight = FontWeights.Bold, Padding = new Thickness(25, 13, 25, 13), HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 24, 0, 4) };
         // A custom template replaces the default button chrome so the orange background and
-        // disabled colours apply. The Border binds to the button's own brushes, so the trigger
-        // setters below take effect through it.
+        // disabled colours apply. The Border binds to the button's own brushes; the trigger
+        // setters below target the Border and the presenter, so they win over the button's own
+        // local brushes.
         var nextTemplate = new ControlTemplate(typeof(Button));
-        var nextBorder = new FrameworkElementFactory(typeof(Border));
+        var nextBorder = new FrameworkElementFactory(typeof(Border), "NextBorder");
         nextBorder.SetBinding(Border.BackgroundProperty, new System.Windows.Data.Binding("Background") { RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.TemplatedParent) });
         nextBorder.SetBinding(Border.BorderBrushProperty, new System.Windows.Data.Binding("BorderBrush") { RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.TemplatedParent) });
         nextBorder.SetBinding(Border.BorderThicknessProperty, new System.Windows.Data.Binding("BorderThickness") { RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.TemplatedParent) });
         nextBorder.SetValue(Border.CornerRadiusProperty, new CornerRadius(6));
-        var nextPresenter = new FrameworkElementFactory(typeof(ContentPresenter));
+        var nextPresenter = new FrameworkElementFactory(typeof(ContentPresenter), "NextPresenter");
         nextPresenter.SetValue(HorizontalAlignmentProperty, HorizontalAlignment.Center);
         nextPresenter.SetValue(VerticalAlignmentProperty, VerticalAlignment.Center);
         // Keeps access-key handling in the presenter, as the default button template does.
@@ -144,9 +145,9 @@ public partial class MainWindow : Window
         nextTemplate.VisualTree = nextBorder;
         // While disabled, the trigger swaps in grey colours so the inactive state is easy to see.
         var disabledNextTrigger = new Trigger { Property = IsEnabledProperty, Value = false };
-        disabledNextTrigger.Setters.Add(new Setter(BackgroundProperty, new SolidColorBrush(Color.FromRgb(57, 64, 72))));
-        disabledNextTrigger.Setters.Add(new Setter(ForegroundProperty, new SolidColorBrush(Color.FromRgb(180, 186, 193))));
-        disabledNextTrigger.Setters.Add(new Setter(BorderBrushProperty, new SolidColorBrush(Color.FromRgb(83, 91, 100))));
+        disabledNextTrigger.Setters.Add(new Setter(Border.BackgroundProperty, new SolidColorBrush(Color.FromRgb(57, 64, 72)), "NextBorder"));
+        disabledNextTrigger.Setters.Add(new Setter(ForegroundProperty, new SolidColorBrush(Color.FromRgb(180, 186, 193)), "NextPresenter"));
+        disabledNextTrigger.Setters.Add(new Setter(Border.BorderBrushProperty, new SolidColorBrush(Color.FromRgb(83, 91, 100)), "NextBorder"));
         nextTemplate.Triggers.Add(disabledNextTrigger);
         next.Template = nextTemplate;
         foreach (var choice in choices)
