@@ -194,13 +194,13 @@ namespace BrimeNex
             bool intimate = _ausgewaehlteGroesse.Equals("Intim", StringComparison.OrdinalIgnoreCase);
             bool openOrReduced = _ausgewaehlteDichte.Equals("Offen", StringComparison.OrdinalIgnoreCase) ||
                                  selected.Role.Contains("Dezent", StringComparison.OrdinalIgnoreCase);
-            bool declinesDirectionalHarshness = HasServiceToken(patchText,
+            bool hasHarshEffectToken = HasServiceToken(patchText,
                 "rip", "rips", "fall", "falls", "fx", "effect", "effects", "flutter",
                 "blast", "impact", "impacts", "hit", "hits", "taiko", "taikos", "taikosolohi",
                 "fff", "fortissimo", "sforzando", "sforzato", "epic", "giant");
             // Harsh effects and hits are refused only when all three hold: intimate size, open
             // density or a "Dezent" role, and a matching token.
-            if (intimate && openOrReduced && declinesDirectionalHarshness)
+            if (intimate && openOrReduced && hasHarshEffectToken)
             {
                 return false;
             }

@@ -44,7 +44,7 @@ public partial class MainWindow : Window
         // holding 3, 2 and 4 items give 9. An empty plan gives 0.
         var totalPatches = plan.Values.Sum(x => x.Count);
 
-        var icInterpret = AiAdvicePhrase(
+        var interpretationParagraph = AiAdvicePhrase(
             "Ich als KI-ORCHESTRIERER…",
             $"For {profile}, with an {mood.ToLowerInvariant()} character, I would not play the entire CORTEX plan at once.",
             $"Pour {profile}, avec un caractère {mood}, je ne jouerais pas tout le plan CORTEX simultanément.",
@@ -55,21 +55,21 @@ public partial class MainWindow : Window
         // sentences need the feminine forms "claire", "clara" and "media", but
         // AiAdviceProfileValue returns masculine words. Every other value is lowercased as
         // translated.
-        var icStart = AiAdvicePhrase(
+        var approachParagraph = AiAdvicePhrase(
             "",
             $"With an ensemble size of {size}, movement {movement} and density {density}, I would establish the main roles clearly first, then introduce additional colors as the drama unfolds.",
             $"Avec un effectif {size}, un mouvement {movement} et une densité {(_ausgewaehlteDichte == "Klar" ? "claire" : density.ToLowerInvariant())}, je ferais d'abord entendre clairement les rôles principaux, puis j'ajouterais des couleurs au fil du récit.",
             $"Con una plantilla {(_ausgewaehlteGroesse == "Mittel" ? "media" : size.ToLowerInvariant())}, movimiento {movement.ToLowerInvariant()} y densidad {(_ausgewaehlteDichte == "Klar" ? "clara" : density.ToLowerInvariant())}, establecería primero las funciones principales y añadiría nuevos colores según evolucione la escena.",
             $"Con organico {size}, movimento {movement} e densità {density}, darei prima chiarezza ai ruoli principali, aggiungendo altri colori con lo sviluppo drammatico.");
 
-        var icPatches = AiAdvicePhrase(
+        var patchesParagraph = AiAdvicePhrase(
             "",
             $"CORTEX has assigned concrete patches to {totalPatches} musical roles. Treat this selection as orchestral material, not as an instruction to play everything from bar one.",
             $"CORTEX a attribué des patches à {totalPatches} rôles musicaux. Considérez cette sélection comme du matériau orchestral, pas comme une consigne de tout jouer dès la première mesure.",
             $"CORTEX ha asignado patches a {totalPatches} funciones musicales. Considera esta selección como material orquestal, no como una orden de tocarlo todo desde el primer compás.",
             $"CORTEX ha assegnato patch concreti a {totalPatches} ruoli musicali. Considera questa selezione materiale orchestrale, non un invito a suonare tutto dalla prima battuta.");
 
-        var paragraphs = new List<string> { icInterpret, icStart, icPatches };
+        var paragraphs = new List<string> { interpretationParagraph, approachParagraph, patchesParagraph };
 
         // These checks run on the stored German value, not the translated one, so they work
         // whatever the output language is. "Bedroh" is a prefix and covers "Bedrohlich".

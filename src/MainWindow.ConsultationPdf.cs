@@ -315,7 +315,7 @@ namespace BrimeNex
                         }
                         else
                         {
-                            var manualPatch = allPatches.FirstOrDefault(p0 => p0.PatchID == chosenPatchId);
+                            var manualPatch = allPatches.FirstOrDefault(candidate => candidate.PatchID == chosenPatchId);
                             if (manualPatch != null)
                             {
                                 displayedPatch = manualPatch;
@@ -326,17 +326,17 @@ namespace BrimeNex
 
                     // This is also true when the alternative was chosen, since that is a different
                     // patch from the recommendation.
-                    bool chosenServicePatch = displayedPatch.PatchID != item.Recommendation.Patch.PatchID;
+                    bool differsFromRecommendation = displayedPatch.PatchID != item.Recommendation.Patch.PatchID;
                     // The support line shows the patch not displayed: the CORTEX first choice when
                     // a personal patch is shown, otherwise the alternative, which may be null.
-                    var displayReason = chosenServicePatch
+                    var supportRecommendation = differsFromRecommendation
                         ? item.Recommendation
                         : alternative;
-                    // The alternative case is tested first, because chosenServicePatch is also
+                    // The alternative case is tested first, because differsFromRecommendation is also
                     // true for it and would otherwise give the generic manual text.
                     string mainReason = usesAlternative && alternative != null
                         ? PdfTr("Du hast diese Klangfarbe persönlich gewählt. ") + LocalizedAlternativeReason(item, alternative)
-                        : chosenServicePatch
+                        : differsFromRecommendation
                             ? PdfTr("Du hast diesen Patch persönlich für diese musikalische Rolle festgelegt.")
                             : LocalizedServiceReason(group, item);
 
@@ -365,14 +365,14 @@ namespace BrimeNex
                     // The reason is capped at 5 lines so it does not run into the support line
                     // anchored at the box bottom.
                     y = PdfParagraph(p, mainReason, 58, y, 9.5, 13, 79, false, 0.79, 0.82, 0.84, 5);
-                    if (displayReason != null)
+                    if (supportRecommendation != null)
                     {
                         // Anchored to the box bottom rather than the running y, so its position is
                         // fixed whatever the text lengths above.
                         double supportY = boxTop + 26;
                         PdfLine(p, 58, supportY + 42, 537, supportY + 42, 0.18, 0.22, 0.24, 0.7);
-                        PdfText(p, chosenServicePatch ? PdfTr("CORTEX-ERSTWAHL") : PdfTr("ALTERNATIVE"), 58, supportY + 25, 7.5, true, 0.85, 0.65, 0.20);
-                        PdfParagraph(p, displayReason.Patch.PatchName + "  |  " + displayReason.Patch.LibraryName, 158, supportY + 25, 8.8, 12, 60, false, 0.82, 0.84, 0.85, 2);
+                        PdfText(p, differsFromRecommendation ? PdfTr("CORTEX-ERSTWAHL") : PdfTr("ALTERNATIVE"), 58, supportY + 25, 7.5, true, 0.85, 0.65, 0.20);
+                        PdfParagraph(p, supportRecommendation.Patch.PatchName + "  |  " + supportRecommendation.Patch.LibraryName, 158, supportY + 25, 8.8, 12, 60, false, 0.82, 0.84, 0.85, 2);
                     }
                 }
                 pages.Add(p.ToString());

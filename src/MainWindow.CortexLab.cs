@@ -19,7 +19,7 @@ namespace BrimeNex
     {
         private string MoodGenre(string genre)
         {
-            string[] labels = MoodLanguage switch
+            string[] labels = SelectedLanguageCode switch
             {
                 "en" => new[] { "Action", "Drama", "Historical", "Mystery", "Documentary", "Fantasy" },
                 "fr" => new[] { "action", "dramatique", "historique", "mystère", "documentaire", "fantastique" },
@@ -39,8 +39,8 @@ namespace BrimeNex
         private string MoodDescription(string tag, string original)
         {
             // German is the source language, so the original text is returned unchanged.
-            if (MoodLanguage == "de") return original;
-            var value = MoodLanguage switch
+            if (SelectedLanguageCode == "de") return original;
+            var value = SelectedLanguageCode switch
             {
                 "en" => tag switch
                 {
@@ -364,42 +364,42 @@ namespace BrimeNex
                 var improvements = new List<string>();
                 var regressions = new List<string>();
 
-                foreach (var current_case in current.Cases)
+                foreach (var currentCase in current.Cases)
                 {
                     // Tests that are new in this run have no predecessor and are skipped; tests
                     // that disappeared are never visited, so neither shows up as an improvement or
                     // a regression.
                     if (!oldByNumber.TryGetValue(
-                        current_case.TestNumber,
-                        out var old_case))
+                        currentCase.TestNumber,
+                        out var oldCase))
                     {
                         continue;
                     }
 
-                    int oldSeverity = CortexSeverity(old_case.Classification);
+                    int oldSeverity = CortexSeverity(oldCase.Classification);
                     int newSeverity = CortexSeverity(
-                        current_case.Classification);
+                        currentCase.Classification);
 
                     // Classification outranks score: a lower severity counts as an improvement
                     // even if the score fell, and the score only decides when the severity is
                     // equal. Equal severity and equal score count as neither.
                     if (newSeverity < oldSeverity ||
                         (newSeverity == oldSeverity &&
-                         current_case.GlobalScore > old_case.GlobalScore))
+                         currentCase.GlobalScore > oldCase.GlobalScore))
                     {
                         improvements.Add(
-                            $"Test {current_case.TestNumber:000}: " +
-                            $"{old_case.Classification} -> {current_case.Classification}, " +
-                            $"Score {old_case.GlobalScore} -> {current_case.GlobalScore}");
+                            $"Test {currentCase.TestNumber:000}: " +
+                            $"{oldCase.Classification} -> {currentCase.Classification}, " +
+                            $"Score {oldCase.GlobalScore} -> {currentCase.GlobalScore}");
                     }
                     else if (newSeverity > oldSeverity ||
                              (newSeverity == oldSeverity &&
-                              current_case.GlobalScore < old_case.GlobalScore))
+                              currentCase.GlobalScore < oldCase.GlobalScore))
                     {
                         regressions.Add(
-                            $"Test {current_case.TestNumber:000}: " +
-                            $"{old_case.Classification} -> {current_case.Classification}, " +
-                            $"Score {old_case.GlobalScore} -> {current_case.GlobalScore}");
+                            $"Test {currentCase.TestNumber:000}: " +
+                            $"{oldCase.Classification} -> {currentCase.Classification}, " +
+                            $"Score {oldCase.GlobalScore} -> {currentCase.GlobalScore}");
                     }
                 }
 

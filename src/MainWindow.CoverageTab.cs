@@ -35,7 +35,7 @@ private List<MusicalCoverageRow> BuildMusicalCoverageRows()
         var roleCoverage = new List<double>();
         // Articulation tokens are collected case-insensitively, so the same articulation from
         // several patches appears once regardless of spelling case.
-        var artikulations = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        var articulations = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         foreach (var item in recommendations)
         {
@@ -58,7 +58,7 @@ private List<MusicalCoverageRow> BuildMusicalCoverageRows()
                 // The evidence text is split on single spaces only; each resulting token becomes
                 // its own articulation entry.
                 foreach (var part in evidence.Evidence.Split(' ', StringSplitOptions.RemoveEmptyEntries))
-                    artikulations.Add(part.Trim());
+                    articulations.Add(part.Trim());
             }
         }
 
@@ -97,7 +97,7 @@ private List<MusicalCoverageRow> BuildMusicalCoverageRows()
                     .Select(x => x.Role)
                     .Where(x => !string.IsNullOrWhiteSpace(x))
                     .Distinct(StringComparer.OrdinalIgnoreCase)),
-            ArticulationText = artikulations.Count > 0 ? string.Join(" · ", artikulations.OrderBy(x => x)) : "Keine eindeutige Artikulationskennzeichnung",
+            ArticulationText = articulations.Count > 0 ? string.Join(" · ", articulations.OrderBy(x => x)) : "Keine eindeutige Artikulationskennzeichnung",
             GapText = gapText
         });
     }
@@ -323,7 +323,7 @@ private UIElement BuildCoverageTabContent()
     // Wichtige Abgrenzung: Coverage & Gap basiert ausschließlich auf den in BrimeNex
     // registrierten Native Instruments KONTAKT-Libraries. Andere Plug-ins, externe
     // Sample-Player, virtuelle Instrumente oder DAW-eigene Tools werden nicht berücksichtigt.
-    var contactScopeCard = new Border
+    var kontaktScopeCard = new Border
     {
         Background = new SolidColorBrush(Color.FromRgb(43,31,15)),
         BorderBrush = new SolidColorBrush(Color.FromRgb(225,158,48)),
@@ -333,9 +333,9 @@ private UIElement BuildCoverageTabContent()
         Margin = new Thickness(6,0,6,14)
     };
 
-    var contactScopeStack = new StackPanel();
+    var kontaktScopeStack = new StackPanel();
 
-    contactScopeStack.Children.Add(new TextBlock
+    kontaktScopeStack.Children.Add(new TextBlock
     {
         Text = "⚠  WICHTIG: DIE GESAMTE ANALYSE BEZIEHT SICH AUSSCHLIESSLICH AUF NATIVE INSTRUMENTS KONTAKT-LIBRARIES",
         Foreground = new SolidColorBrush(Color.FromRgb(255,205,105)),
@@ -344,7 +344,7 @@ private UIElement BuildCoverageTabContent()
         TextWrapping = TextWrapping.Wrap
     });
 
-    contactScopeStack.Children.Add(new TextBlock
+    kontaktScopeStack.Children.Add(new TextBlock
     {
         Text = "Alle Coverage-Werte, Gap-Analysen, Rollenbewertungen und Ergänzungshinweise basieren ausschließlich auf den installierten Native Instruments KONTAKT-Libraries, die in der BrimeNex-Datenbank erfasst sind.",
         Foreground = Brushes.White,
@@ -355,7 +355,7 @@ private UIElement BuildCoverageTabContent()
         Margin = new Thickness(0,7,0,0)
     });
 
-    var contactScopeNotice = new Border
+    var kontaktScopeNotice = new Border
     {
         Background = new SolidColorBrush(Color.FromRgb(48,34,18)),
         BorderBrush = new SolidColorBrush(Color.FromRgb(120,83,36)),
@@ -365,7 +365,7 @@ private UIElement BuildCoverageTabContent()
         Margin = new Thickness(0,9,0,0)
     };
 
-    contactScopeNotice.Child = new TextBlock
+    kontaktScopeNotice.Child = new TextBlock
     {
         Text = "NICHT BERÜCKSICHTIGT: andere Plug-ins, externe Sample-Player, virtuelle Instrumente, Hardware-Klangerzeuger oder sonstige Tools außerhalb dieser KONTAKT-Datenbasis. Die tatsächliche Ausstattung deines Studios kann deshalb deutlich umfangreicher sein.",
         Foreground = new SolidColorBrush(Color.FromRgb(232,216,190)),
@@ -374,9 +374,9 @@ private UIElement BuildCoverageTabContent()
         TextWrapping = TextWrapping.Wrap
     };
 
-    contactScopeStack.Children.Add(contactScopeNotice);
-    contactScopeCard.Child = contactScopeStack;
-    page.Children.Add(contactScopeCard);
+    kontaktScopeStack.Children.Add(kontaktScopeNotice);
+    kontaktScopeCard.Child = kontaktScopeStack;
+    page.Children.Add(kontaktScopeCard);
 
     if (libs.Count > 0)
     {

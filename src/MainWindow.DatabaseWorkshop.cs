@@ -248,7 +248,7 @@ namespace BrimeNex
                 // These tables and columns are the ones the compatibility check requires; each
                 // missing table counts as one failure and each column found or missing counts
                 // once.
-                Dictionary<string, string[]> cortexPatterns = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+                Dictionary<string, string[]> requiredColumnsByTable = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
                 {
                     ["tblLibraries"] = new[] { "LibraryID", "LibraryName" },
                     ["tblPatches"] = new[] { "PatchID", "PatchName", "LibraryID" },
@@ -260,13 +260,13 @@ namespace BrimeNex
                 int passCount = 0;
                 int failCount = 0;
 
-                foreach (var pattern in cortexPatterns)
+                foreach (var requirement in requiredColumnsByTable)
                 {
                     // Only tables that passed the earlier filter count as present, so a table
                     // hidden by the MSys or type filter is reported as missing.
-                    bool tableExists = tableNames.Contains(pattern.Key, StringComparer.OrdinalIgnoreCase);
+                    bool tableExists = tableNames.Contains(requirement.Key, StringComparer.OrdinalIgnoreCase);
                     compatibilitySb.AppendLine();
-                    compatibilitySb.AppendLine($"[{(tableExists ? "OK" : "FEHLER")}] TABELLE {pattern.Key}");
+                    compatibilitySb.AppendLine($"[{(tableExists ? "OK" : "FEHLER")}] TABELLE {requirement.Key}");
 
                     if (!tableExists)
                     {
@@ -276,9 +276,9 @@ namespace BrimeNex
                         continue;
                     }
 
-                    HashSet<string> columns = GetTableColumns(connection, pattern.Key);
+                    HashSet<string> columns = GetTableColumns(connection, requirement.Key);
 
-                    foreach (string columnName in pattern.Value)
+                    foreach (string columnName in requirement.Value)
                     {
                         bool exists = columns.Contains(columnName);
                         compatibilitySb.AppendLine($"    [{(exists ? "OK" : "FEHLER")}] {columnName}");

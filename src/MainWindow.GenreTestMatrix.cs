@@ -15,7 +15,7 @@ namespace BrimeNex
 {
     public partial class MainWindow
 {
-    // Running log of the F9 genre test; EnsureDesktopTxtLoggingBeforeWrite saves it as TXT.
+    // Running log of the F9 genre test; SaveTestRunReportToDesktop saves it as TXT.
     private readonly StringBuilder _testRunReport = new StringBuilder();
     private readonly System.Diagnostics.Stopwatch _genreFullTestStopwatch = new System.Diagnostics.Stopwatch();
 
@@ -113,7 +113,7 @@ namespace BrimeNex
             int totalRowsToTest =
                 selectedGenre.Equals("Drama", StringComparison.OrdinalIgnoreCase) ? 192 : 2304;
 
-            var dramaWarningResult = MessageBox.Show(
+            var loadWarningResult = MessageBox.Show(
                 "HÜHNERSCHRECKER-PRÜFSTAND\n\n" +
                 $"Aktive Sektion: {selectedGenre.ToUpperInvariant()}\n" +
                 $"F9 startet {totalRowsToTest} vollständige {selectedGenre}-Testläufe.\n" +
@@ -128,7 +128,7 @@ namespace BrimeNex
                 MessageBoxButton.YesNo,
                 MessageBoxImage.Warning);
 
-            if (dramaWarningResult == MessageBoxResult.Yes)
+            if (loadWarningResult == MessageBoxResult.Yes)
             {
                 // The fallback branch runs Fantasy, which is correct only because the allow list
                 // above has already rejected every other genre.
@@ -414,8 +414,8 @@ namespace BrimeNex
                                 if (blockCounter >= 8)
                                 {
                                     blockCounter = 0;
-                                    EnsureDesktopTxtLoggingBeforeWrite();
-                                    PauseLogicThread_280();
+                                    SaveTestRunReportToDesktop();
+                                    PauseMatrixWorker();
                                     PauseMilliseconds(120);
                                 }
                             }
@@ -480,7 +480,7 @@ namespace BrimeNex
 
             File.WriteAllText(matrixFile, matrixReport.ToString());
             // Lokaler TXT-Logger zwingend vor Startseite/letzter Konstellation sichern.
-            EnsureDesktopTxtLoggingBeforeWrite();
+            SaveTestRunReportToDesktop();
 
             WriteCrashTrace($"{genre}_FULLTEST_DONE | Abgebrochen={_genreFullTestAbortRequested} | Erwartet={expected} | Erfolgreich={success} | Warnungen={technicalWarnings} | Identisch={identicalCorridors}");
         }
@@ -635,7 +635,7 @@ ORDER BY
     /// Saves the running test log as one TXT file on the desktop, named after the genre under
     /// test, overwriting the previous save. A failed write is only traced, so the matrix goes on.
     /// </summary>
-    private void EnsureDesktopTxtLoggingBeforeWrite()
+    private void SaveTestRunReportToDesktop()
     {
         try
         {
@@ -651,7 +651,7 @@ ORDER BY
     }
 
     // Relief pause of the matrix worker thread after each block of 8 combinations.
-    private static void PauseLogicThread_280()
+    private static void PauseMatrixWorker()
     {
         System.Threading.Thread.Sleep(280);
     }

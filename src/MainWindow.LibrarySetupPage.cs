@@ -209,13 +209,13 @@ public partial class MainWindow
     /// </summary>
     private string MoodTranslate(string original)
     {
-        string l = (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
-        if (l == "de") return original;
+        string languageCode = (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
+        if (languageCode == "de") return original;
 
         // Each array has a fixed layout. Slot 0 is the title template with {genre}, slot 1 is the
         // subtitle, and from slot 2 on the entries follow MoodKeys in the same order. All four
         // arrays must stay aligned with MoodKeys and with each other.
-        string[] tr = l switch
+        string[] translations = languageCode switch
         {
             "en" => ["What effect should your {genre} music have?","Choose the musical mood. This selection will guide instrumentation, playing techniques and library suggestions.","HEROIC","THREATENING","AGGRESSIVE","SUSPENSEFUL","DARK","TRIUMPHANT","MAGICAL","ADVENTUROUS","MYSTICAL","AUTHENTIC","NARRATIVE","MAJESTIC","DARK / SERIOUS","DRAMATIC","ENIGMATIC","EERIE","EMOTIONAL","URGENT","MAJESTIC / MYSTICAL","SOLEMN","WARLIKE","TRIUMPHAL","TENSE","Grandeur, courage and radiant orchestral colors.","Ominous tension and danger, with deep, dark timbres.","Force, impact and uncompromising energy.","Building suspense and excitement, unpredictable and gripping.","Shadows, dark harmony, deep strings and soundscapes.","Intimacy, feeling and development, warm and expressive.","Shape the sound character and musical effect."],
             "fr" => ["Quel effet souhaitez-vous donner à votre musique {genre} ?","Choisissez une ambiance musicale. Ce choix guidera l’instrumentation, les techniques de jeu et les bibliothèques.","HÉROÏQUE","MENAÇANT","AGRESSIF","PALPITANT","SOMBRE","TRIOMPHANT","MAGIQUE","AVENTUREUX","MYSTIQUE","AUTHENTIQUE","NARRATIF","MAJESTUEUX","SOMBRE / GRAVE","DRAMATIQUE","ÉNIGMATIQUE","INQUIÉTANT","ÉMOTIONNEL","PRESSANT","MAJESTUEUX / MYSTIQUE","SOLENNEL","GUERRIER","TRIOMPHAL","TENDU","Grandeur, courage et couleurs orchestrales éclatantes.","Tension inquiétante et danger, timbres graves et sombres.","Puissance, impact et énergie sans compromis.","Montée du suspense, imprévisible et captivante.","Ombres, harmonies sombres, cordes graves et nappes sonores.","Intimité, émotion et évolution, couleurs chaleureuses.","Façonnez le caractère sonore et l’effet musical."],
@@ -225,7 +225,7 @@ public partial class MainWindow
         };
         // Languages without an array hit the null! arm, so this check is what makes them fall back
         // to the original text.
-        if (tr is null) return original;
+        if (translations is null) return original;
 
         // The German title is recognised only by its fixed ordinal prefix. A reworded German title
         // is no longer translated.
@@ -235,12 +235,12 @@ public partial class MainWindow
             // spelling. For example, "Welche Wirkung soll deine Fantasy-Musik haben?" gives
             // "Fantasy", which then replaces {genre} in slot 0.
             string genre = original.Replace("Welche Wirkung soll deine ", "").Replace("-Musik haben?", "").Replace(" Musik haben?", "");
-            return tr[0].Replace("{genre}", genre);
+            return translations[0].Replace("{genre}", genre);
         }
         // Text that is not in MoodKeys comes back untranslated. A match at MoodKeys index i reads
         // slot i + 2, because slots 0 and 1 hold the title and subtitle.
         int index = Array.IndexOf(MoodKeys, original);
-        return index < 0 ? original : tr[index + 2];
+        return index < 0 ? original : translations[index + 2];
     }
 
     /// <summary>
@@ -252,9 +252,9 @@ public partial class MainWindow
         if (txtMoodPageSubtitle != null)
         {
             // The language tag defaults to "de" when no item or tag is selected, the same default
-            // MoodLanguage uses.
-            string l = (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
-            txtMoodPageSubtitle.Text = l switch {
+            // SelectedLanguageCode uses.
+            string languageCode = (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
+            txtMoodPageSubtitle.Text = languageCode switch {
                 "en" => "Choose the musical mood. This selection will guide instrumentation, playing techniques and library suggestions.",
                 "fr" => "Choisissez une ambiance musicale. Ce choix guidera l’instrumentation, les techniques de jeu et les bibliothèques.",
                 "es" => "Elige el carácter musical. Esta elección guiará la instrumentación, las técnicas y las bibliotecas.",
@@ -267,13 +267,13 @@ public partial class MainWindow
     /// The Tag of the selected ComboBoxItem holds the language code. Without a selection or tag the
     /// default is "de".
     /// </summary>
-    private string MoodLanguage => (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
+    private string SelectedLanguageCode => (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
 
     private string MoodUi(string key)
     {
         // Every language array keeps the same five slots in this order: step, title, subtitle,
         // status, footer. Any language without its own array gets the German set.
-        var t = MoodLanguage switch
+        var texts = SelectedLanguageCode switch
         {
             "en" => new[] { "CHOOSE MOOD", "What mood should your {genre} music convey?", "Choose the musical mood. It guides instrumentation, techniques and library suggestions.", "Musical direction:", "INTELLIGENT ORCHESTRATION  •  SOUND CONCEPT  •  LIBRARY RECOMMENDATIONS" },
             "fr" => new[] { "CHOISIR L'AMBIANCE", "Quelle ambiance souhaitez-vous pour votre musique {genre} ?", "Choisissez l'ambiance musicale qui guidera l'instrumentation et les bibliothèques.", "Genre musical :", "ORCHESTRATION INTELLIGENTE  •  CONCEPT SONORE  •  BIBLIOTHÈQUES" },
@@ -283,6 +283,6 @@ public partial class MainWindow
         };
         // An unknown key is returned as is, so a misspelled key shows up as its raw name in the UI
         // instead of throwing.
-        return key switch { "step" => t[0], "title" => t[1], "subtitle" => t[2], "status" => t[3], "footer" => t[4], _ => key };
+        return key switch { "step" => texts[0], "title" => texts[1], "subtitle" => texts[2], "status" => texts[3], "footer" => texts[4], _ => key };
     }
 }

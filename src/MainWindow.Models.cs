@@ -75,7 +75,7 @@ public partial class MainWindow
         return index >= 0 ? translations[index] : value;
     }
 
-    private static string TranslateSpeedValue(string value, string lang)
+    private static string TranslateSelectionValue(string value, string lang)
     {
         // This list is a superset of the phrasing list: moods (0-11), then phrasing (12-17), then
         // tempo (18-21). A stored value from any of the three fields therefore translates here,

@@ -29,7 +29,7 @@ namespace BrimeNex
                     pair => pair.Value.Select(
                         item => new
                         {
-                            Categorie = pair.Key,
+                            Category = pair.Key,
                             Item = item
                         }))
                 .ToList();
@@ -138,7 +138,7 @@ namespace BrimeNex
                     entry.Item.RedundancyPenalty;
 
                 output.AppendLine(
-                    $"          - {entry.Categorie} / {entry.Item.Role}: " +
+                    $"          - {entry.Category} / {entry.Item.Role}: " +
                     $"{entry.Item.Recommendation.Patch.PatchName} | " +
                     $"Role={entry.Item.RoleScore} | Plan={planScore}");
             }
@@ -209,7 +209,7 @@ namespace BrimeNex
 
             // This counts families used more than once, not the extra uses. Two families used 3
             // times and 2 times give 2.
-            int doppeltGenutz =
+            int doppeltGenutzt =
                 patchfamilienGruppen.Count(x => x.Count > 1);
 
             output.AppendLine();
@@ -221,7 +221,7 @@ namespace BrimeNex
 
             output.AppendLine(
                 $"        Mehrfach verwendete Patchfamilien: " +
-                $"{doppeltGenutz}");
+                $"{doppeltGenutzt}");
 
             foreach (var gruppe in patchfamilienGruppen
                 .Where(x => x.Count > 1)
@@ -309,26 +309,26 @@ namespace BrimeNex
                 // Matching is done on the lowercased role name plus the patch search text. These
                 // are substring tests, so "bassoon" already matches "bass", and any text
                 // containing "low" also matches "long".
-                string textMita =
+                string roleAndPatchText =
                     (entry.Item.Role + " " +
                      BuildPatchSearchText(patch))
                     .ToLowerInvariant();
 
                 bool istTief =
-                    textMita.Contains("low") ||
-                    textMita.Contains("bass") ||
-                    textMita.Contains("cello") ||
-                    textMita.Contains("trombone") ||
-                    textMita.Contains("tuba") ||
-                    textMita.Contains("bassoon") ||
-                    textMita.Contains("fagott");
+                    roleAndPatchText.Contains("low") ||
+                    roleAndPatchText.Contains("bass") ||
+                    roleAndPatchText.Contains("cello") ||
+                    roleAndPatchText.Contains("trombone") ||
+                    roleAndPatchText.Contains("tuba") ||
+                    roleAndPatchText.Contains("bassoon") ||
+                    roleAndPatchText.Contains("fagott");
 
                 bool istHoch =
-                    textMita.Contains("high") ||
-                    textMita.Contains("piccolo") ||
-                    textMita.Contains("flute") ||
-                    textMita.Contains("violin") ||
-                    textMita.Contains("trumpet");
+                    roleAndPatchText.Contains("high") ||
+                    roleAndPatchText.Contains("piccolo") ||
+                    roleAndPatchText.Contains("flute") ||
+                    roleAndPatchText.Contains("violin") ||
+                    roleAndPatchText.Contains("trumpet");
 
                 // A role can count as both low and high. Mid counts only roles that are neither,
                 // so Low + Mid + High can be more than the number of roles.
@@ -349,18 +349,18 @@ namespace BrimeNex
 
                 // The short and long checks are independent, so a role can add to both or to
                 // neither.
-                if (textMita.Contains("short") ||
-                    textMita.Contains("stacc") ||
-                    textMita.Contains("spicc") ||
-                    textMita.Contains("marcato") ||
-                    textMita.Contains("hit"))
+                if (roleAndPatchText.Contains("short") ||
+                    roleAndPatchText.Contains("stacc") ||
+                    roleAndPatchText.Contains("spicc") ||
+                    roleAndPatchText.Contains("marcato") ||
+                    roleAndPatchText.Contains("hit"))
                 {
                     shortIndikator++;
                 }
 
-                if (textMita.Contains("long") ||
-                    textMita.Contains("sustain") ||
-                    textMita.Contains("legato"))
+                if (roleAndPatchText.Contains("long") ||
+                    roleAndPatchText.Contains("sustain") ||
+                    roleAndPatchText.Contains("legato"))
                 {
                     longIndikator++;
                 }
@@ -411,10 +411,10 @@ namespace BrimeNex
                     $"Mindestens eine Rolle ist nur knapp passend (RoleScore {roleScores.Min()}).");
             }
 
-            if (doppeltGenutz > 0)
+            if (doppeltGenutzt > 0)
             {
                 auffaelligkeiten.Add(
-                    $"{doppeltGenutz} Patchfamilie(n) werden im Gesamtplan mehrfach verwendet.");
+                    $"{doppeltGenutzt} Patchfamilie(n) werden im Gesamtplan mehrfach verwendet.");
             }
 
             if (topLibraryProzent >= 60.0 && rollenAnzahl >= 6)
@@ -487,7 +487,7 @@ namespace BrimeNex
                 $"Libraries={anzahlLibraries}|" +
                 $"TopLibrary={topLibraryProzent:0.0}%" +
                 $"|Patchfamilien={patchfamilienGruppen.Count}|" +
-                $"Doppelfamilien={doppeltGenutz}|" +
+                $"Doppelfamilien={doppeltGenutzt}|" +
                 $"RoleMin={roleScores.Min()}|" +
                 $"RoleAvg={roleScores.Average():0.0}|" +
                 $"PlanAvg={planScores.Average():0.0}|" +
@@ -507,7 +507,7 @@ namespace BrimeNex
                 $"ANALYSEWERKZEUGE | Rollen={rollenAnzahl} | " +
                 $"Libraries={anzahlLibraries} | " +
                 $"TopLibrary={topLibraryProzent:0.0}% | " +
-                $"Doppelfamilien={doppeltGenutz} | " +
+                $"Doppelfamilien={doppeltGenutzt} | " +
                 $"RoleMin={roleScores.Min()} | " +
                 $"RoleAvg={roleScores.Average():0.0} | " +
                 $"PlanAvg={planScores.Average():0.0} | " +

@@ -770,7 +770,7 @@ namespace BrimeNex
             {
                 // Woodwinds with an empty result under Fließend and Langsam stay empty instead of
                 // getting the safety net.
-                var holzbläserSoftActionSlow = gruppe.Equals("Holzbläser", StringComparison.OrdinalIgnoreCase)
+                var isWoodwindFlowingSlow = gruppe.Equals("Holzbläser", StringComparison.OrdinalIgnoreCase)
                                                && _ausgewaehlteBewegung.Equals("Fließend", StringComparison.OrdinalIgnoreCase)
                                                && _ausgewaehltesTempo.Equals("Langsam", StringComparison.OrdinalIgnoreCase);
                 // The Action moderate woodwind case is also left empty rather than filled with an
@@ -782,7 +782,7 @@ namespace BrimeNex
                     && _ausgewaehlteBewegung.Equals("Fließend", StringComparison.OrdinalIgnoreCase)
                     && _ausgewaehltesTempo.Equals("Moderat", StringComparison.OrdinalIgnoreCase);
 
-                if (!holzbläserSoftActionSlow && !exactActionModerateCase)
+                if (!isWoodwindFlowingSlow && !exactActionModerateCase)
                 {
                     result.Add(new OrchestrationPlanItem
                     {
@@ -826,14 +826,14 @@ namespace BrimeNex
 
             var diversityScore = 0;
             var candidateKey = BuildRecommendationDiversityKey(patch);
-            var hasCollectionDiversityRank =
+            var isDuplicateDiversityKey =
                 selectedItems.Any(item =>
                     BuildRecommendationDiversityKey(item.Recommendation.Patch).Equals(candidateKey, StringComparison.OrdinalIgnoreCase));
 
             // The library bonus needs both a library not yet in this plan and a diversity key not
             // yet used.
             if (!selectedItems.Any(item => item.Recommendation.Patch.LibraryID == patch.LibraryID)
-                && !hasCollectionDiversityRank)
+                && !isDuplicateDiversityKey)
             {
                 diversityScore += 4;
             }
@@ -842,7 +842,7 @@ namespace BrimeNex
             // library bonus is skipped entirely, so the most a patch can earn is 18 from the other
             // bonuses.
             if (globalLibraryUsage != null
-                && !hasCollectionDiversityRank
+                && !isDuplicateDiversityKey
                 && !globalLibraryUsage.ContainsKey(patch.LibraryID))
             {
                 diversityScore += 4;
@@ -875,7 +875,7 @@ namespace BrimeNex
             // A patch whose diversity key is already in the plan loses every bonus, including the
             // instrument and articulation ones earned above. Only the -12 redundancy penalty then
             // separates it.
-            if (hasCollectionDiversityRank)
+            if (isDuplicateDiversityKey)
             {
                 diversityScore = 0;
             }
@@ -896,12 +896,12 @@ namespace BrimeNex
             }
 
             var candidateKey = BuildRecommendationDiversityKey(patch);
-            var duplicateKey = selectedItems.Any(item =>
+            var hasDuplicateDiversityKey = selectedItems.Any(item =>
                 BuildRecommendationDiversityKey(item.Recommendation.Patch).Equals(candidateKey, StringComparison.OrdinalIgnoreCase));
 
             // This is a flat penalty applied whenever any earlier item shares the diversity key,
             // whatever the number of matches.
-            return duplicateKey ? -12 : 0;
+            return hasDuplicateDiversityKey ? -12 : 0;
         }
 
         /// <summary>

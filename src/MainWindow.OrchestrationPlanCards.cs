@@ -136,7 +136,7 @@ namespace BrimeNex
             // The overlay does not take hit tests, so clicks pass through to what lies beneath it.
             // Its gradient runs left to right, from alpha 20 to alpha 150, and darkens the right
             // side of the image towards the title.
-            var leftFadeOverlay =
+            var imageFadeOverlay =
                 new Rectangle
                 {
                     IsHitTestVisible = false
@@ -161,9 +161,9 @@ namespace BrimeNex
                     1.00)
             );
 
-            leftFadeOverlay.Fill = imageFadeBrush;
+            imageFadeOverlay.Fill = imageFadeBrush;
 
-            imageGrid.Children.Add(leftFadeOverlay);
+            imageGrid.Children.Add(imageFadeOverlay);
 
             imageFrame.Child = imageGrid;
 
@@ -742,7 +742,7 @@ namespace BrimeNex
                 cardPanel.Children.Add(
                     scoreGrid);
 
-                var badge =
+                var patchScoreBadge =
                     new Border
                     {
                         Margin =
@@ -767,7 +767,7 @@ namespace BrimeNex
                             new CornerRadius(6)
                     };
 
-                badge.Child =
+                patchScoreBadge.Child =
                     new TextBlock
                     {
                         Text =
@@ -789,7 +789,7 @@ namespace BrimeNex
                     };
 
                 cardPanel.Children.Add(
-                    badge);
+                    patchScoreBadge);
 
                 card.Child = cardPanel;
 
@@ -1048,8 +1048,8 @@ namespace BrimeNex
         }
 
         /// <summary>
-        /// Registers the Fantasy profile through EnsureMusicProfileExists as (folder, source name,
-        /// weight) triples. Epic character (28), ensemble (28) and strings (30) carry the most
+        /// Registers the Fantasy profile through EnsureMusicProfileExists as (category, attribute
+        /// name, weight) triples. Epic character (28), ensemble (28) and strings (30) carry the most
         /// weight here.
         /// </summary>
         private void EnsureFantasyMusicProfileExists()
@@ -1057,8 +1057,8 @@ namespace BrimeNex
             EnsureMusicProfileExists(
                 "Fantasy",
                 new (
-                    string Folder,
-                    string SourceName,
+                    string Category,
+                    string AttributeName,
                     int Weight)[]
                 {
                     (
@@ -1175,8 +1175,8 @@ namespace BrimeNex
             EnsureMusicProfileExists(
                 "Documentary",
                 new (
-                    string Folder,
-                    string SourceName,
+                    string Category,
+                    string AttributeName,
                     int Weight)[]
                 {
                     (
@@ -1282,8 +1282,8 @@ namespace BrimeNex
             EnsureMusicProfileExists(
                 "Mystery",
                 new (
-                    string Folder,
-                    string SourceName,
+                    string Category,
+                    string AttributeName,
                     int Weight)[]
                 {
                     (

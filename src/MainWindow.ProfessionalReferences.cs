@@ -207,12 +207,12 @@ namespace BrimeNex
         /// directions. A direction without a list gets none, and its reference page offers only
         /// the own path.
         /// </summary>
-        private IEnumerable<ProfessionalReference> GetActionProfessionalReferences()
+        private IEnumerable<ProfessionalReference> GetProfessionalReferences()
         {
             return _ausgewaehlteMusikrichtung.ToLowerInvariant() switch
             {
                 "drama" => GetDramaProfessionalReferences(),
-                "action" => GetActionProfessionalReferencesCore(),
+                "action" => GetActionProfessionalReferences(),
                 "historisch" => GetHistoricalProfessionalReferences(),
                 "mystery" => GetMysteryProfessionalReferences(),
                 "documentary" => GetDocumentaryProfessionalReferences(),
@@ -388,7 +388,7 @@ namespace BrimeNex
         /// "hero"/"triumph" and "bedroh" exist only here, and "emotional" exists only in the drama
         /// lookup.
         /// </summary>
-        private IEnumerable<ProfessionalReference> GetActionProfessionalReferencesCore()
+        private IEnumerable<ProfessionalReference> GetActionProfessionalReferences()
         {
             // Same normalisation as the drama lookup. A null or blank effect matches no keyword
             // and ends in the final default list.

@@ -204,7 +204,7 @@ namespace BrimeNex
 
         private Button CreateListeningButton(string text, string url)
         {
-            var b = new Button
+            var button = new Button
             {
                 Background = Brushes.Transparent,
                 BorderThickness = new Thickness(0),
@@ -246,18 +246,18 @@ namespace BrimeNex
             Grid.SetColumn(listen, 1);
             linkGrid.Children.Add(title);
             linkGrid.Children.Add(listen);
-            b.Content = linkGrid;
-            b.MouseEnter += (_, _) =>
+            button.Content = linkGrid;
+            button.MouseEnter += (_, _) =>
             {
                 title.Foreground = Brushes.DeepSkyBlue;
                 listen.Foreground = Brushes.DeepSkyBlue;
             };
-            b.MouseLeave += (_, _) =>
+            button.MouseLeave += (_, _) =>
             {
                 title.Foreground = new SolidColorBrush(Color.FromRgb(210, 216, 222));
                 listen.Foreground = new SolidColorBrush(Color.FromRgb(185, 195, 204));
             };
-            b.Click += (_, _) =>
+            button.Click += (_, _) =>
             {
                 try
                 {
@@ -272,7 +272,7 @@ namespace BrimeNex
                     MessageBox.Show("Die Hörreferenz konnte nicht geöffnet werden.\n\n" + ex.Message, "BrimeNex", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             };
-            return b;
+            return button;
         }
 
         private static string BuildYouTubeSearchUrl(string query)
@@ -412,7 +412,7 @@ namespace BrimeNex
             // Each reference list holds three references, so four columns keep the own path beside
             // them.
             var cards = new System.Windows.Controls.Primitives.UniformGrid { Columns = 4, Margin = new Thickness(0, 14, 0, 0) };
-            foreach (var reference in GetActionProfessionalReferences())
+            foreach (var reference in GetProfessionalReferences())
             {
                 var card = CreateProfessionalReferenceCard(reference);
                 _professionalReferenceCards[reference.Composer] = card;

@@ -119,15 +119,15 @@ namespace BrimeNex
             metrics.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             metrics.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            var m1 = CreateTechnicalMetric("LIBRARY-SCORE", data.LibraryScore, Brushes.DeepSkyBlue);
-            var m2 = CreateTechnicalMetric(TechnicalUiText("BESTER PATCH"), data.BestPatchScore, new SolidColorBrush(Color.FromRgb(185, 164, 255)));
-            var m3 = CreateTechnicalMetric("Ø PATCH-SCORE", data.Average, new SolidColorBrush(Color.FromRgb(226, 190, 103)));
-            Grid.SetColumn(m1, 0);
-            Grid.SetColumn(m2, 1);
-            Grid.SetColumn(m3, 2);
-            metrics.Children.Add(m1);
-            metrics.Children.Add(m2);
-            metrics.Children.Add(m3);
+            var libraryScoreMetric = CreateTechnicalMetric("LIBRARY-SCORE", data.LibraryScore, Brushes.DeepSkyBlue);
+            var bestPatchMetric = CreateTechnicalMetric(TechnicalUiText("BESTER PATCH"), data.BestPatchScore, new SolidColorBrush(Color.FromRgb(185, 164, 255)));
+            var averageScoreMetric = CreateTechnicalMetric("Ø PATCH-SCORE", data.Average, new SolidColorBrush(Color.FromRgb(226, 190, 103)));
+            Grid.SetColumn(libraryScoreMetric, 0);
+            Grid.SetColumn(bestPatchMetric, 1);
+            Grid.SetColumn(averageScoreMetric, 2);
+            metrics.Children.Add(libraryScoreMetric);
+            metrics.Children.Add(bestPatchMetric);
+            metrics.Children.Add(averageScoreMetric);
             Grid.SetRow(metrics, 1);
             grid.Children.Add(metrics);
 
@@ -274,7 +274,7 @@ namespace BrimeNex
         private ProfessionalReference GetSelectedProfessionalReference()
         {
             if (string.IsNullOrWhiteSpace(_ausgewaehlteProfiReferenz)) return null;
-            return GetActionProfessionalReferences().FirstOrDefault(r =>
+            return GetProfessionalReferences().FirstOrDefault(r =>
                 r.Composer.Equals(_ausgewaehlteProfiReferenz, StringComparison.OrdinalIgnoreCase));
         }
 

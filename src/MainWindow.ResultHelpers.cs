@@ -155,7 +155,7 @@ namespace BrimeNex
         /// <summary>
         /// The snapshot is passed by ref to avoid copying it. Only its lines are read here.
         /// </summary>
-        private static string GetReportValue(string prefix, ref AnalysisSnapshot a)
+        private static string GetReportValue(string prefix, ref AnalysisSnapshot snapshot)
         {
             // The report writes this metric under the key "LibraryScore" without a hyphen, so the
             // display label is mapped to that key. Every other prefix is used as the key
@@ -166,7 +166,7 @@ namespace BrimeNex
             // The first line wins. It matches when, after leading whitespace is trimmed, it starts
             // with the key followed directly by a colon, ignoring case. A line like "Score : 5"
             // does not match "Score".
-            string? line = a.lines.FirstOrDefault(x =>
+            string? line = snapshot.lines.FirstOrDefault(x =>
                 x.TrimStart().StartsWith(reportKey + ":", StringComparison.OrdinalIgnoreCase));
             // A missing or blank entry gives the em dash placeholder. The numeric helpers find no
             // digits in it and return 0, so a missing metric and a real zero look the same to
@@ -180,23 +180,23 @@ namespace BrimeNex
             return line.Substring(colon + 1).Trim();
         }
 
-        private static int GetReportNumber(string prefix, ref AnalysisSnapshot a)
+        private static int GetReportNumber(string prefix, ref AnalysisSnapshot snapshot)
         {
             // All digits in the value are joined, whatever lies between them. "42 / 50" becomes
             // 4250 and "1.200" becomes 1200. A minus sign is dropped, so negatives come back
             // positive. Input with no digits, or digits beyond the int range, makes TryParse fail
             // and returns 0.
-            string value = new string(GetReportValue(prefix, ref a).Where(char.IsDigit).ToArray());
+            string value = new string(GetReportValue(prefix, ref snapshot).Where(char.IsDigit).ToArray());
             return int.TryParse(value, out int n) ? n : 0;
         }
 
-        private static double GetReportDouble(string prefix, ref AnalysisSnapshot a)
+        private static double GetReportDouble(string prefix, ref AnalysisSnapshot snapshot)
         {
             // A comma is treated as a decimal mark, so "87,5 %" becomes "87.5". Everything except
             // digits and dots is then removed, minus signs included. A value with thousands
             // separators such as "1,234.5" turns into "1.234.5", which fails to parse and returns
             // 0.
-            string value = new string(GetReportValue(prefix, ref a)
+            string value = new string(GetReportValue(prefix, ref snapshot)
                 .Replace(",", ".")
                 .Where(c => char.IsDigit(c) || c == '.')
                 .ToArray());
@@ -213,13 +213,13 @@ namespace BrimeNex
         /// wrapping panel.
         /// </summary>
         private static Border CreateResultMetric(string label, string value,
-            Brush accent, ref AnalysisSnapshot a)
+            Brush accent, ref AnalysisSnapshot snapshot)
         {
             var stack = new StackPanel();
             stack.Children.Add(new TextBlock
             {
                 Text = label.ToUpperInvariant(),
-                Foreground = a.muted,
+                Foreground = snapshot.muted,
                 FontSize = 9.2,
                 FontWeight = FontWeights.Bold
             });
@@ -237,8 +237,8 @@ namespace BrimeNex
                 MinWidth = 180,
                 Margin = new Thickness(0, 0, 10, 10),
                 Padding = new Thickness(13, 11, 13, 11),
-                Background = a.panel,
-                BorderBrush = a.line,
+                Background = snapshot.panel,
+                BorderBrush = snapshot.line,
                 BorderThickness = new Thickness(1),
                 CornerRadius = new CornerRadius(8),
                 Child = stack
@@ -272,18 +272,18 @@ namespace BrimeNex
             // Matching is by plain substring on the combined patch text, so "long" also hits
             // inside longer words. Case depends on how BuildPatchSearchText normalizes the text,
             // since every marker here is lowercase.
-            string textBlock = BuildPatchSearchText(patch);
-            bool legatoLike = textBlock.Contains("legato") ||
-                              textBlock.Contains("sustain") ||
-                              textBlock.Contains("sustained") ||
-                              textBlock.Contains("long") ||
-                              textBlock.Contains("expressive") ||
-                              textBlock.Contains("expression");
+            string searchText = BuildPatchSearchText(patch);
+            bool legatoLike = searchText.Contains("legato") ||
+                              searchText.Contains("sustain") ||
+                              searchText.Contains("sustained") ||
+                              searchText.Contains("long") ||
+                              searchText.Contains("expressive") ||
+                              searchText.Contains("expression");
             // Any short-articulation marker vetoes the result. A patch named "legato short" is
             // therefore not treated as legato.
-            bool shortOnly = textBlock.Contains("staccato") ||
-                             textBlock.Contains("spiccato") ||
-                             textBlock.Contains("short");
+            bool shortOnly = searchText.Contains("staccato") ||
+                             searchText.Contains("spiccato") ||
+                             searchText.Contains("short");
             // Both conditions must hold: at least one sustained marker and no short marker. A
             // patch with neither counts as not legato.
             return legatoLike && !shortOnly;

@@ -158,7 +158,7 @@ public partial class MainWindow : Window
         ApplyResultTheme();
 
         // The report lines and the page brushes, read by the report and metric helpers.
-        var a = new AnalysisSnapshot
+        var snapshot = new AnalysisSnapshot
         {
             lines = _latestAiAnalysisText.Replace("\r", string.Empty).Split('\n').ToList(),
             muted = new SolidColorBrush(Color.FromRgb(122, 132, 140)),
@@ -233,16 +233,16 @@ public partial class MainWindow : Window
 
         // Plan size, plausibility verdict and the best library of this run.
         var statusGrid = new System.Windows.Controls.Primitives.UniformGrid { Columns = 3, Margin = new Thickness(0, 0, 0, 10) };
-        statusGrid.Children.Add(CreateEngineStatusCard(ResultUiText("ORCHESTEREMPFEHLUNG"), GetReportNumber("Rollen gesamt", ref a).ToString(), ResultUiText("Aus deinem Profil abgeleitet"), Brushes.DeepSkyBlue));
-        statusGrid.Children.Add(CreateEngineStatusCard(ResultUiText("GESAMTPLAN-PLAUSIBILITÄT"), GetReportValue("Score", ref a), ResultUiText("Musikalische Bewertung"), green));
-        statusGrid.Children.Add(CreateEngineStatusCard("LIBRARY-SCORE", GetReportValue("Library-Score", ref a), ResultUiText("Eigene Datenbank aktiv im Spiel"), gold));
+        statusGrid.Children.Add(CreateEngineStatusCard(ResultUiText("ORCHESTEREMPFEHLUNG"), GetReportNumber("Rollen gesamt", ref snapshot).ToString(), ResultUiText("Aus deinem Profil abgeleitet"), Brushes.DeepSkyBlue));
+        statusGrid.Children.Add(CreateEngineStatusCard(ResultUiText("GESAMTPLAN-PLAUSIBILITÄT"), GetReportValue("Score", ref snapshot), ResultUiText("Musikalische Bewertung"), green));
+        statusGrid.Children.Add(CreateEngineStatusCard("LIBRARY-SCORE", GetReportValue("Library-Score", ref snapshot), ResultUiText("Eigene Datenbank aktiv im Spiel"), gold));
         body.Children.Add(statusGrid);
 
         // The hints under the plausibility verdict ("• …") follow as plain paragraphs.
-        int planCheck = a.lines.FindIndex(x => x.Trim().Equals("GESAMTPLAN-PLAUSIBILITÄT", StringComparison.OrdinalIgnoreCase));
-        if (planCheck >= 0)
+        int planCheckIndex = snapshot.lines.FindIndex(x => x.Trim().Equals("GESAMTPLAN-PLAUSIBILITÄT", StringComparison.OrdinalIgnoreCase));
+        if (planCheckIndex >= 0)
         {
-            foreach (var hint in a.lines.Skip(planCheck + 1).TakeWhile(x => x.Trim().Length > 0).Where(x => x.TrimStart().StartsWith("•")))
+            foreach (var hint in snapshot.lines.Skip(planCheckIndex + 1).TakeWhile(x => x.Trim().Length > 0).Where(x => x.TrimStart().StartsWith("•")))
             {
                 body.Children.Add(CreateResultParagraph(hint.Trim(), 13));
             }
@@ -270,11 +270,11 @@ public partial class MainWindow : Window
 
         // The best library's figures from the report.
         var metrics = new WrapPanel { Margin = new Thickness(0, 0, 0, 8) };
-        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Passende Patches"), GetReportNumber("Passende Patches", ref a).ToString(), green, ref a));
-        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Bester Patch"), GetReportValue("Bester Patch-Score", ref a), violet, ref a));
-        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Ø Patch-Score"), GetReportDouble("Durchschnitt", ref a).ToString("0.0"), gold, ref a));
-        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Sehr gut"), GetReportNumber("Sehr gute Patches", ref a).ToString(), Brushes.WhiteSmoke, ref a));
-        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Perfekt"), GetReportNumber("Perfekte Patches", ref a).ToString(), green, ref a));
+        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Passende Patches"), GetReportNumber("Passende Patches", ref snapshot).ToString(), green, ref snapshot));
+        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Bester Patch"), GetReportValue("Bester Patch-Score", ref snapshot), violet, ref snapshot));
+        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Ø Patch-Score"), GetReportDouble("Durchschnitt", ref snapshot).ToString("0.0"), gold, ref snapshot));
+        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Sehr gut"), GetReportNumber("Sehr gute Patches", ref snapshot).ToString(), Brushes.WhiteSmoke, ref snapshot));
+        metrics.Children.Add(CreateResultMetric(TechnicalOutputUiText("Perfekt"), GetReportNumber("Perfekte Patches", ref snapshot).ToString(), green, ref snapshot));
         body.Children.Add(metrics);
 
         // Top patches on the left; composer orientation and the way into the engine data on the

@@ -321,13 +321,13 @@ namespace BrimeNex
                 patch.Besetzungen.Append(patch.PatchName)
             ).ToLowerInvariant();
 
-            bool actionGross =
+            bool monumental =
                 _ausgewaehlteGroesse.Equals(
                     "Monumental",
                     StringComparison.OrdinalIgnoreCase
                 );
 
-            bool actionDicht =
+            bool dicht =
                 _ausgewaehlteDichte.Equals(
                     "Dicht",
                     StringComparison.OrdinalIgnoreCase
@@ -337,8 +337,8 @@ namespace BrimeNex
                     StringComparison.OrdinalIgnoreCase
                 );
 
-            bool action =
-                actionGross || actionDicht;
+            bool monumentalOderDicht =
+                monumental || dicht;
 
             bool ensemble =
                 besetzungText.Contains("ensemble");
@@ -395,9 +395,8 @@ namespace BrimeNex
                 return 0;
             }
 
-            // Here "action" only means Monumental size or dense density; the selected genre is not
-            // consulted in this method.
-            if (action)
+            // Only size and density count here; the selected genre is not consulted in this method.
+            if (monumentalOderDicht)
             {
                 if (ensemble)
                     return 10;
@@ -918,7 +917,7 @@ StringBuilder output)
                 globale Plausibilitätsprüfung eingehen.
                 */
 
-                int überladeneRollen =
+                int doppelteFamilien =
                     plan
                         .SelectMany(x => x.Value)
                         .GroupBy(
@@ -967,7 +966,7 @@ StringBuilder output)
                             .Max() / (double)planItems.Count;
 
                 if (
-                    überladeneRollen > 0 ||
+                    doppelteFamilien > 0 ||
                     minRoleScore < 12)
                 {
                     gesamtScore -= 15;
@@ -975,7 +974,7 @@ StringBuilder output)
                     hinweise.Add(
                         $"Intim/offen mit {rollenGesamt} Rollen " +
                         $"und zusätzlicher Überladung " +
-                        $"(Doppelfamilien={überladeneRollen}, " +
+                        $"(Doppelfamilien={doppelteFamilien}, " +
                         $"RoleMin={minRoleScore}, " +
                         $"TopLibrary={topLibraryAnteil:P0}; " +
                         $"Library-Anteil nur Diagnosewert).");

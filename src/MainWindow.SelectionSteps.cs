@@ -397,41 +397,41 @@ namespace BrimeNex
         {
             // Null or whitespace-only directions fall through every branch to the Action theme, so
             // the result header is never left without an image or text.
-            string candidateValue = _ausgewaehlteMusikrichtung?.Trim() ?? string.Empty;
+            string musicDirection = _ausgewaehlteMusikrichtung?.Trim() ?? string.Empty;
             string themeFile;
             string kicker;
             string title;
             string subtitle;
 
-            if (candidateValue.Equals("Drama", StringComparison.OrdinalIgnoreCase))
+            if (musicDirection.Equals("Drama", StringComparison.OrdinalIgnoreCase))
             {
                 themeFile = "drama.jpg";
                 kicker = "DRAMA • EMOTIONALE KLANGWELT";
                 title = "Nähe, Tiefe und orchestrale Spannung";
                 subtitle = "Warme Flächen, expressive Linien und dramaturgische Entwicklung bilden den visuellen Rahmen deines Profils.";
             }
-            else if (candidateValue.Equals("Historisch", StringComparison.OrdinalIgnoreCase))
+            else if (musicDirection.Equals("Historisch", StringComparison.OrdinalIgnoreCase))
             {
                 themeFile = "historisch.jpg";
                 kicker = "HISTORISCH • EPISCHE ERZÄHLUNG";
                 title = "Tradition, Größe und monumentale Klangfarben";
                 subtitle = "Patina, räumliche Tiefe und eine klassische Bildsprache begleiten die historische Orchestrierung.";
             }
-            else if (candidateValue.Equals("Mystery", StringComparison.OrdinalIgnoreCase))
+            else if (musicDirection.Equals("Mystery", StringComparison.OrdinalIgnoreCase))
             {
                 themeFile = "mystery.jpg";
                 kicker = "MYSTERY • ATMOSPHÄRE & SPANNUNG";
                 title = "Nebel, Tiefe und kontrollierte Ungewissheit";
                 subtitle = "Dunkle Flächen, subtile Lichtkanten und viel Raum unterstützen die geheimnisvolle Klangästhetik.";
             }
-            else if (candidateValue.Equals("Documentary", StringComparison.OrdinalIgnoreCase))
+            else if (musicDirection.Equals("Documentary", StringComparison.OrdinalIgnoreCase))
             {
                 themeFile = "documentary.jpg";
                 kicker = "DOCUMENTARY • ERZÄHLUNG & RAUM";
                 title = "Klarheit, Weite und glaubwürdige Atmosphäre";
                 subtitle = "Eine ruhige, natürliche Bildsprache lässt musikalische Information und erzählerische Funktion im Vordergrund.";
             }
-            else if (candidateValue.Equals("Fantasy", StringComparison.OrdinalIgnoreCase))
+            else if (musicDirection.Equals("Fantasy", StringComparison.OrdinalIgnoreCase))
             {
                 themeFile = "fantasy.jpg";
                 kicker = "FANTASY • MAGIE & ABENTEUER";

@@ -133,7 +133,7 @@ namespace BrimeNex
 };
             // Labels of the historical variant of the size step, keyed by German text with
             // translations in the order en, fr, es, it.
-            var other = new Dictionary<string,string[]>{
+            var historicalLabels = new Dictionary<string,string[]>{
 {"Welche Besetzungsgröße soll deine historische Musik haben?",new[]{"What size ensemble should your historical music have?","Quelle taille d’ensemble pour votre musique historique ?","¿Qué tamaño de conjunto debe tener tu música histórica?","Quale dimensione deve avere l’organico della tua musica storica?"}},
 {"Von kammermusikalischer Nähe bis zur monumentalen historischen Klangkulisse.",new[]{"From intimate chamber music to a monumental historical soundscape.","De l’intimité de la musique de chambre à une fresque sonore historique monumentale.","Desde la intimidad de la música de cámara hasta un paisaje sonoro histórico monumental.","Dall’intimità cameristica a un paesaggio sonoro storico monumentale."}},
 {"KAMMERENSEMBLE",new[]{"CHAMBER ENSEMBLE","ENSEMBLE DE CHAMBRE","CONJUNTO DE CÁMARA","ENSEMBLE DA CAMERA"}},
@@ -146,10 +146,10 @@ namespace BrimeNex
 {"Historisch",new[]{"Historical","Historique","Histórico","Storico"}},
 {"Emotional",new[]{"Emotional","Émotionnel","Emocional","Emotivo"}}
 };
-            // Entries in other hold four translations in the fixed order en, fr, es, it. German
-            // keys found here return the key unchanged, because German is the source text.
-            if (other.TryGetValue(key, out var local) && lang != "de")
-                return lang switch { "en" => local[0], "fr" => local[1], "es" => local[2], "it" => local[3], _ => key };
+            // Entries in historicalLabels hold four translations in the fixed order en, fr, es, it.
+            // German keys found here return the key unchanged, because German is the source text.
+            if (historicalLabels.TryGetValue(key, out var translations) && lang != "de")
+                return lang switch { "en" => translations[0], "fr" => translations[1], "es" => translations[2], "it" => translations[3], _ => key };
             // The five arrays are parallel: index i in de must mean the same label as index i in
             // en, fr, es and it. Unknown keys, including text that is already translated, are
             // returned unchanged.
@@ -271,31 +271,31 @@ namespace BrimeNex
             // nothing to translate.
             if (MotionView == null) return;
             string lang = (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
-            string[] tradeAll = {
+            string[] germanTerms = {
                 "← ZURÜCK ZUR GRÖSSE","WEITER ZUM TEMPO →",
                 "Wie soll sich die Musik bewegen?","Der Bewegungscharakter beeinflusst Rhythmik, Puls, Artikulationen, Ostinati und die musikalische Dramaturgie.",
                 "TREIBEND","WUCHTIG","RHYTHMISCH","FLIESSEND","PULSIEREND","STATISCH / BEDROHLICH",
                 "Kontinuierlicher Vorwärtsdrang mit Ostinati und klarer Pulsstruktur.","Schwere Akzente, große Impulse und kraftvolle orchestrale Schläge.","Deutlicher Puls und klar gegliederte rhythmische Figuren.","Lange Bögen, Legato-Bewegung und organische Entwicklung.","Wiederkehrende Impulse und stetige innere Bewegung.","Ruhende Klangflächen, Spannung und dunkle Atmosphäre.",
                 "Musikrichtung:","Wirkung:","Größe:","Heroisch","Bedrohlich","Aggressiv","Spannend","Düster","Triumphierend","Intim","Mittel","Groß","Monumental"};
-            string[] tradeEn = {
+            string[] englishTerms = {
                 "← BACK TO SCALE","CONTINUE TO TEMPO →",
                 "How should the music move?","The character of movement shapes rhythm, pulse, articulation, ostinatos and musical development.",
                 "DRIVING","POWERFUL","RHYTHMIC","FLOWING","PULSING","STATIC / THREATENING",
                 "Continuous forward momentum with ostinatos and a clear pulse.","Heavy accents, large impulses and powerful orchestral hits.","A distinct pulse and clearly structured rhythmic figures.","Long phrases, legato motion and organic development.","Recurring impulses and steady inner motion.","Sustained textures, tension and a dark atmosphere.",
                 "Music direction:","Mood:","Scale:","Heroic","Threatening","Aggressive","Suspenseful","Dark","Triumphant","Intimate","Medium","Large","Monumental"};
-            string[] tradeFr = {
+            string[] frenchTerms = {
                 "← RETOUR À L’AMPLEUR","CONTINUER VERS LE TEMPO →",
                 "Comment la musique doit-elle évoluer ?","Le mouvement influence le rythme, la pulsation, les articulations, les ostinatos et la dramaturgie musicale.",
                 "ENTRAÎNANT","PUISSANT","RYTHMIQUE","FLUIDE","PULSANT","STATIQUE / MENAÇANT",
                 "Élan continu avec ostinatos et pulsation claire.","Accents lourds, grandes impulsions et frappes orchestrales puissantes.","Pulsation marquée et figures rythmiques clairement structurées.","Longues phrases, mouvement legato et développement organique.","Impulsions récurrentes et mouvement intérieur constant.","Nappes sonores soutenues, tension et atmosphère sombre.",
                 "Direction musicale :","Ambiance :","Ampleur :","Héroïque","Menaçante","Agressive","Captivante","Sombre","Triomphante","Intime","Moyenne","Grande","Monumentale"};
-            string[] tradeEs = {
+            string[] spanishTerms = {
                 "← VOLVER A LA ESCALA","CONTINUAR AL TEMPO →",
                 "¿Cómo debe moverse la música?","El movimiento influye en el ritmo, el pulso, las articulaciones, los ostinatos y el desarrollo musical.",
                 "IMPULSORA","CONTUNDENTE","RÍTMICA","FLUIDA","PULSANTE","ESTÁTICA / AMENAZANTE",
                 "Impulso continuo con ostinatos y un pulso claro.","Acentos fuertes, grandes impulsos y golpes orquestales potentes.","Pulso marcado y figuras rítmicas bien estructuradas.","Frases largas, movimiento legato y desarrollo orgánico.","Impulsos recurrentes y movimiento interno constante.","Texturas sostenidas, tensión y atmósfera oscura.",
                 "Dirección musical:","Carácter:","Escala:","Heroico","Amenazante","Agresivo","Intrigante","Oscuro","Triunfal","Íntima","Media","Grande","Monumental"};
-            string[] tradeIt = {
+            string[] italianTerms = {
                 "← TORNA ALLA DIMENSIONE","CONTINUA AL TEMPO →",
                 "Come deve muoversi la musica?","Il movimento influenza ritmo, pulsazione, articolazioni, ostinati e sviluppo musicale.",
                 "INCALZANTE","POTENTE","RITMICO","FLUIDO","PULSANTE","STATICO / MINACCIOSO",
@@ -303,19 +303,19 @@ namespace BrimeNex
                 "Direzione musicale:","Atmosfera:","Dimensione:","Eroico","Minaccioso","Aggressivo","Avvincente","Cupo","Trionfante","Intima","Media","Grande","Monumentale"};
             // Any tag other than the four listed uses the German array, which leaves texts
             // unchanged.
-            string[] trade = lang == "en" ? tradeEn : lang == "fr" ? tradeFr : lang == "es" ? tradeEs : lang == "it" ? tradeIt : tradeAll;
-            // Heading texts of the historical motion variant; each headingTrade array must keep
-            // the same order and length as this one.
-            string[] headings = {
+            string[] targetTerms = lang == "en" ? englishTerms : lang == "fr" ? frenchTerms : lang == "es" ? spanishTerms : lang == "it" ? italianTerms : germanTerms;
+            // Heading texts of the historical motion variant; each translatedHeadings array must
+            // keep the same order and length as this one.
+            string[] germanHeadings = {
                 "Welchen Bewegungscharakter soll die historische Musik haben?",
                 "Wähle zwischen getragenem Fluss, Marschcharakter, Prozession und kraftvollen Impulsen.",
                 "Beständiger Vorwärtsdrang für Schlacht, Reise oder Aufbruch.","Schwere Akzente und große orchestrale Impulse.","Klarer regelmäßiger Puls mit historischem Marschcharakter.","Lange Bögen, ruhige Entwicklung und feierlicher Fluss.","Wiederkehrender Puls mit zeremoniellem, schreitendem Charakter.","Ruhende Klangflächen, alte Farben und spannungsvolle Atmosphäre."};
-            string[] headingTrade = lang switch {
+            string[] translatedHeadings = lang switch {
                 "en" => new[]{"What kind of movement should the historical music have?","Choose between a stately flow, march-like rhythms, processions and powerful impulses.","Steady forward momentum for battle, travel or departure.","Heavy accents and sweeping orchestral impulses.","A clear, regular pulse with a historical march character.","Long phrases, gradual development and a ceremonial flow.","A recurring pulse with a ceremonial, processional character.","Sustained textures, period colours and a tense atmosphere."},
                 "fr" => new[]{"Quel caractère de mouvement souhaitez-vous pour votre musique historique ?","Choisissez entre un flux solennel, un rythme de marche, une procession et des impulsions puissantes.","Un élan constant pour la bataille, le voyage ou le départ.","Des accents marqués et de grandes impulsions orchestrales.","Une pulsation régulière et claire, dans l'esprit d'une marche historique.","De longues phrases, une évolution calme et un mouvement solennel.","Une pulsation récurrente au caractère cérémoniel et processionnel.","Des nappes sonores soutenues, des couleurs d'époque et une atmosphère tendue."},
                 "es" => new[]{"¿Qué carácter de movimiento debe tener la música histórica?","Elige entre un fluir solemne, ritmos de marcha, procesiones e impulsos poderosos.","Impulso constante para batallas, viajes o partidas.","Acentos intensos y grandes impulsos orquestales.","Pulso regular y claro con carácter de marcha histórica.","Frases largas, desarrollo pausado y un fluir solemne.","Pulso recurrente de carácter ceremonial y procesional.","Texturas sostenidas, colores de época y una atmósfera de tensión."},
                 "it" => new[]{"Quale carattere di movimento deve avere la musica storica?","Scegli tra un andamento solenne, ritmi di marcia, processioni e impulsi potenti.","Slancio costante per battaglie, viaggi o partenze.","Accenti marcati e grandi impulsi orchestrali.","Pulsazione regolare e chiara, dal carattere di marcia storica.","Frasi lunghe, sviluppo pacato e andamento solenne.","Pulsazione ricorrente dal carattere cerimoniale e processionale.","Trame sonore sostenute, colori d'epoca e un'atmosfera tesa."},
-                _ => headings};
+                _ => germanHeadings};
             foreach(var tb in FindVisualChildren<TextBlock>(MotionView)){
                 // The selection summary is built from the chosen values at the end of this method
                 // and must not be run through the generic replacement.
@@ -326,16 +326,16 @@ namespace BrimeNex
                 // the texts it rewrites for another music direction.
                 if(!_motionOriginalText.TryGetValue(tb, out var original)){ original=tb.Text; _motionOriginalText[tb]=original; }
                 string txt=original;
-                for(int i=0;i<tradeAll.Length;i++) txt=txt.Replace(tradeAll[i], $"\uE000{i}\uE001");
-                // The trade arrays must stay index-aligned with tradeAll and equal in length; a
+                for(int i=0;i<germanTerms.Length;i++) txt=txt.Replace(germanTerms[i], $"\uE000{i}\uE001");
+                // The language arrays must stay index-aligned with germanTerms and equal in length; a
                 // shorter array throws here once a placeholder with a higher index is found. For
-                // German, trade is tradeAll itself, so the text comes back unchanged.
-                for(int i=0;i<tradeAll.Length;i++) txt=txt.Replace($"\uE000{i}\uE001", trade[i]);
+                // German, targetTerms is germanTerms itself, so the text comes back unchanged.
+                for(int i=0;i<germanTerms.Length;i++) txt=txt.Replace($"\uE000{i}\uE001", targetTerms[i]);
                 // Headings are replaced as whole sentences after the short-term passes and are not
                 // shielded by placeholders. A heading therefore only matches if none of the
-                // tradeAll terms occurs inside it, otherwise the earlier pass has already altered
+                // germanTerms entries occurs inside it, otherwise the earlier pass has already altered
                 // it.
-                for(int i=0;i<headings.Length;i++) txt=txt.Replace(headings[i], headingTrade[i]);
+                for(int i=0;i<germanHeadings.Length;i++) txt=txt.Replace(germanHeadings[i], translatedHeadings[i]);
                 tb.Text=txt;
             }
             // The summary is only written once both a music direction and a size have been chosen.
@@ -355,10 +355,10 @@ namespace BrimeNex
         }
 
         /// <summary>
-        /// Translates a stored German selection value. TranslateSpeedValue covers moods, sizes,
+        /// Translates a stored German selection value. TranslateSelectionValue covers moods, sizes,
         /// motion and tempo, ResultProfileValue the music directions it lacks; a value that either
         /// one has already translated passes the other unchanged.
         /// </summary>
-        private string TranslateSel(string value, string lang) => ResultProfileValue(TranslateSpeedValue(value, lang));
+        private string TranslateSel(string value, string lang) => ResultProfileValue(TranslateSelectionValue(value, lang));
     }
 }

@@ -203,7 +203,7 @@ public partial class MainWindow : Window
     /// A stored German selection value in the selected language, the same way the motion page
     /// translates its summary.
     /// </summary>
-    private string TranslateGermanCategory(string value) => TranslateSel(value, MoodLanguage);
+    private string TranslateGermanCategory(string value) => TranslateSel(value, SelectedLanguageCode);
 
     private void RefreshDensityLanguage()
     {
@@ -405,8 +405,8 @@ public partial class MainWindow : Window
         }
 
         // Only the last Run of the title is replaced. The text before it is kept as it stands.
-        if (title is not null && title.Inlines.LastInline is Run sizeRun)
-            sizeRun.Text = ResultUiText(" / DEIN ERGEBNIS");
+        if (title is not null && title.Inlines.LastInline is Run titleSuffixRun)
+            titleSuffixRun.Text = ResultUiText(" / DEIN ERGEBNIS");
 
         if (backButton is not null)
             backButton.Content = ResultUiText("← ZURÜCK ZUR AUSWAHL");

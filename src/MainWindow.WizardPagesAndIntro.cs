@@ -643,7 +643,7 @@ public partial class MainWindow
         // it is made visible.
         introLayer.Children.Add(sharedFinalScreen);
 
-        var introButton = new Button
+        var skipButton = new Button
         {
             Content = "INTRO ÜBERSPRINGEN  →",
             HorizontalAlignment = HorizontalAlignment.Right,
@@ -659,9 +659,9 @@ public partial class MainWindow
             Tag = "IntroSkipButton"
         };
 
-        introButton.Click += (_, _) => FinishCinematicIntro();
+        skipButton.Click += (_, _) => FinishCinematicIntro();
         // The skip button is added last, so it sits above both the video and the final screen.
-        introLayer.Children.Add(introButton);
+        introLayer.Children.Add(skipButton);
 
         rootPanel.Children.Add(introLayer);
         _cinematicIntroView = introLayer;

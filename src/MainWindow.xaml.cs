@@ -67,7 +67,7 @@ public partial class MainWindow : Window
         // Flag images are embedded base64 PNGs, so nothing is loaded over the network. The keys
         // must match the codes in the choices array. Any other code gives an empty string, which
         // decodes to zero bytes and makes EndInit fail.
-        var brush = code switch
+        var pngBase64 = code switch
         {
             "de" => "iVBORw0KGgoAAAANSUhEUgAAALQAAABwCAIAAAA41s3HAAAA50lEQVR4nO3UMRHAMBADQTv8sZlBsCQIrvYXuwhU3GgtAAAAAAAAAAAAAAAAAAAAAAAAAEba7+0FjPXcHsBc4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQO0v7O7QlM5TlI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhI4iCJgyQOkjhIP4twAz89jhL8AAAAAElFTkSuQmCC",
             "en" => "iVBORw0KGgoAAAANSUhEUgAAALQAAABwCAIAAAA41s3HAAAFGklEQVR4nO2dzZXbMAyEaT0VkJQQF5AcXVNc0NaUHN3AtuAOdnOgoydjDf5ABAFR8502VgTQ0hgDUTJ9+vPtZ2C43G/cpul85Ta54uP9jbzy9/uvLQG/HpP9HooF7pjMiXBxn5cSiZn2clwOjkAWkSkbOrF/IitwglgZIV05SBSUkH2xRRaRInEsEbkuBBJxRbqil3ddeVshceEyzkkXjKp+vKJyrHMEuIw/tvsIYY7nWLAzXMYPrXxkzeV+m5a/BPvDZTzQ0EcWoh5m8m9ZCQlwGQua+0h4Po+0IZWVkPRoPt7fUEXakj6kTZQRXjakGiUkhPDx/oYS0oQOsoiwVytoVB2i1HhymzKXspf7TaOEBEikEg1ZhFwXkZ/ngMuY081HCHM8Q9mGES5jQmcfWTOdr9PyV8O4hOx0CK5lvpK9HtFWRljbSocSkhgcXGaNlY+E5zJBe45yichGCZdJY9J4Rr4e+dcN6XS+GpaQlwMdHkNZBOaAs7fsp/O15Axd7jdxI5LYerQuRKnxLCwY3InOXMqqugxKSHDmI4Si5zngMho49BH6fwpTwmXa4tNHCHVPgsFltuPZRwiSxwThMjL8+wjdpX4wj0yFLiOLP57L2BYM2cdJUjnWWUPubaOE7MhH6O5bdi4fgV6j6rmKZIen3XgKgj9F2Lj/Mg49l8neZPKpj6ws9O6ciX2EsMlWCHCZyH59hEZrGOsR8cAus3cfoQHbhnsEPaTLDOAjhJa2QjiOywzjIzS4XuhHgtGnQ0ZVRgjhdPrxWzXBQsmp0p4l3JKiWyIPsoj0E0dETyKFp62POFTbC0FkGeq2QvPZNap90G48BZHF9K4cC1Yuo1c5BvARgpk4Iv1dRkkcw1SLp9RWiR/p9+8yI/kIQXGeoxDV6RCf+JdF5PT5+Wk9hq50u5QdAGNbAZ6BOAALxAFYIA7AAnEAllPi91bAwUHlACwQB2CBOAALxAFYIA7AAnEAFogDsEAcgAXiACwQB2CBOAALxAFYIA7AAnEAFogDsEAcgAVfTagDX00AIASIAySAOAALxAFYIA7AMnv4NndQW6ijw8WF0qg8nBf7JRhUl/jxSXqdzIiHNZmNbUV1ZZ8+cxJKqzFHbBdkxppg9pHduoyBOGwXJNWeIR1JIr1tZQAfURqGQ5fBCsbuEvkpIT3E4UQWGxN1TudBIuq2YqiMPh+vdBalNf8j2i6jOM8xvCxIOu79Kv1sSER1OkSlchT+YpJS42k1cZQtIaqNqkYVaS+OQllorPqr9INF5WQHoLoac3N9tLSV4/hImmFcpk3lOKaPpBnAZRqI48g+kmbvLrPJVuAjJezXZYSVQ9VHwkDKWLCdDpFVEUnlgCxkGJaQmLf26NWJo1CASu2FIKZD9CRSoo9QcyRLbaXcR6CMEmwb1cIPeVHlgI9o4N9lMuKAj2jj2WVYW4GP9MSny7yuHPCR/jh0GSoOVR8JyVEeVhZrshKRHXmZy8xkW0kaweACCkYN0/lqWELC/9MxrV8qTFBL+iaT8/sjVqQPi+p9u/BfD6WLt+zUR76KvvkzpCbvYkH1GdX8PAd8xBwrl8mIA5epTjCZDmHFsVMfGRuNa5lECXkhDviIc7q5DJ0hVSoYUEZbstcysrDk7M/chnLgI1YkXKZJCZnWL9WSncAQxAS16E2HzCgYA6DUqEoeE4QsfNLcZeoeMIaP+Kehy1RUDshiL7RymSJxQBZ7ZLvL5G0Fytg1W6ZD/gERArbTp3fXdQAAAABJRU5ErkJggg==",
@@ -76,7 +76,7 @@ public partial class MainWindow : Window
             "it" => "iVBORw0KGgoAAAANSUhEUgAAALQAAABwCAIAAAA41s3HAAABMklEQVR4nO3SMRGEQADAQEAPAlCAG8zgBhVI4hWkoLpnZldBiszTuU9f8xzX6ITX7nUbnfDaMjqA/2UOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlI5iCZg2QOkjlIP6EnBRDxFzr4AAAAAElFTkSuQmCC",
             _ => ""
         };
-        var bytes = Convert.FromBase64String(brush);
+        var bytes = Convert.FromBase64String(pngBase64);
         var bitmap = new BitmapImage();
         // OnLoad reads the whole stream during EndInit, so the bitmap stays usable after the
         // MemoryStream is disposed.
