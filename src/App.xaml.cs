@@ -69,8 +69,8 @@ namespace BrimeNex
             try { DatabaseConfiguration.Configure(e.Args); }
             catch (Exception exception) { MessageBox.Show(exception.Message, "BrimeNex", MessageBoxButton.OK, MessageBoxImage.Error); Shutdown(); return; }
             // Closing the activation dialog would otherwise end the application, because it can be
-            // the first window shown before MainWindow exists. Line 84 restores normal close
-            // behaviour once the main window is in place.
+            // the first window shown before MainWindow exists. OnMainWindowClose below restores
+            // normal close behaviour once the main window is in place.
             ShutdownMode = ShutdownMode.OnExplicitShutdown;
             // Only distribution builds check licensing. The activation dialog appears only when no
             // licence loads and the trial is inactive. Cancelling it ends the app before the

@@ -406,7 +406,7 @@ namespace BrimeNex
         #endregion
 
         // ================================================================
-        // PREMIUM PDF WRITER
+        // PDF WRITER
         // ================================================================
 
         private static string NormalizePdfText(string value)

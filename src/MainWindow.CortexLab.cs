@@ -40,7 +40,7 @@ namespace BrimeNex
         {
             // German is the source language, so the original text is returned unchanged.
             if (SelectedLanguageCode == "de") return original;
-            var value = SelectedLanguageCode switch
+            return SelectedLanguageCode switch
             {
                 "en" => tag switch
                 {
@@ -88,7 +88,6 @@ namespace BrimeNex
                 },
                 _ => original
             };
-            return value;
         }
         private void InitializeLanguageSelector()
         {

@@ -45,7 +45,7 @@ namespace BrimeNex
                 masterSb.AppendLine("BrimeNex – WERKSTATT / TÜV + ASU");
                 masterSb.AppendLine("MASTERPROTOKOLL");
                 masterSb.AppendLine($"Erzeugt: {DateTime.Now:yyyy-MM-dd HH:mm:ss}");
-                masterSb.AppendLine("Version: MainWindow208");
+                masterSb.AppendLine($"Version: {CortexLabVersion}");
                 masterSb.AppendLine($"Aktive Datenbank: {DatabasePath}");
                 masterSb.AppendLine(new string('=', 118));
                 masterSb.AppendLine();

@@ -704,8 +704,7 @@ ORDER BY
         if (end < 0)
             end = compactLine.Length;
 
-        string raw = compactLine.Substring(start, end - start).Trim();
-        return int.TryParse(raw, out int value) ? value : 0;
+        return int.TryParse(compactLine.Substring(start, end - start).Trim(), out int value) ? value : 0;
     }
 
     /// <summary>

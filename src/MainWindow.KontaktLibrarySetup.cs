@@ -406,8 +406,7 @@ public partial class MainWindow : Window
 
     private static string GetNewIndexScanFolder()
     {
-        var labFolder = GetCortexLabFolder();
-        var root = Path.Combine(labFolder, "NEUINDEX_SCAN");
+        var root = Path.Combine(GetCortexLabFolder(), "NEUINDEX_SCAN");
         Directory.CreateDirectory(root);
 
         // One timestamped folder per scan, at second resolution; two scans within the same second

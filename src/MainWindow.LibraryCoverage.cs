@@ -41,12 +41,11 @@ namespace BrimeNex
                 }
             }
 
-            double parsed;
             return double.TryParse(
                 numberBuilder.ToString(),
                 NumberStyles.Float,
                 CultureInfo.InvariantCulture,
-                out parsed) ? parsed : 0;
+                out double parsed) ? parsed : 0;
         }
 
         /// <summary>

@@ -12,9 +12,7 @@ using Microsoft.Win32;
 namespace BrimeNex;
 public partial class MainWindow
 {
-    private string LanguageSettingsPath => Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-        "BrimeNex", "language.txt");
+    private string LanguageSettingsPath => Path.Combine(DatabaseConfiguration.SettingsDirectory, "language.txt");
     /// <summary>
     /// A missing resource dictionary, a missing key or a null value all give the fallback.
     /// </summary>

@@ -369,8 +369,7 @@ namespace BrimeNex
 				VerticalAlignment = System.Windows.VerticalAlignment.Center
 			};
 
-			Canvas iconCanvas = CreateMoodIconCanvas(tag);
-			badge.Child = iconCanvas;
+			badge.Child = CreateMoodIconCanvas(tag);
 
 			Grid.SetColumn(badge, 0);
 			root.Children.Add(badge);

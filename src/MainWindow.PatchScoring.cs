@@ -490,7 +490,7 @@ ORDER BY
                                     $"LoadScoredPatches: Reader Zeile {row}.");
                             }
 
-                            var result = new ScorePatchResult
+                            results.Add(new ScorePatchResult
                             {
                                 PatchID = ReadInt(reader, "PatchID"),
                                 PatchName = ReadString(reader, "PatchName"),
@@ -501,9 +501,7 @@ ORDER BY
                                 MusikScore = ReadInt(reader, "MusikScore"),
 
                                 TrefferAnzahl = ReadInt(reader, "TrefferAnzahl")
-                            };
-
-                            results.Add(result);
+                            });
                         }
 
                         WriteCrashTrace(

@@ -92,13 +92,12 @@ namespace BrimeNex
                     libraryRank++;
                 }
 
-                // v1.0.11:
                 // Während des Profil-Analyse-Batches wird die UI für den
                 // Orchestrierungsplan bewusst nicht gerendert. Die eigentliche
                 // Plan-Berechnung und der TechnicalDetailText laufen normal weiter.
                 if (!_suppressOrchestrationUiDuringBatch)
                 {
-                ((System.Windows.Controls.Panel)GetOrchestrationPlanPanel())?.Children.Clear();
+                GetOrchestrationPlanPanel()?.Children.Clear();
                 AddOrchestrationProfileSummary();
 
                 if (FindName("txtOrchestrationPlanStatus") is System.Windows.Controls.TextBlock statusBlock)

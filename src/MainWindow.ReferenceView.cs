@@ -17,7 +17,7 @@ namespace BrimeNex
 {
     public partial class MainWindow : Window
     {
-        // v33: Professionelle Hörreferenzen als optionaler Stil- und Klangstandard.
+        // Professionelle Hörreferenzen als optionaler Stil- und Klangstandard.
 
         private Border CreateProfessionalReferenceCard(ProfessionalReference reference)
         {

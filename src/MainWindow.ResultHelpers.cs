@@ -15,7 +15,7 @@ namespace BrimeNex
     /// </summary>
     public partial class MainWindow : Window
     {
-        // ===== Settings =====
+        // ===== Lookup tables =====
         private static readonly string[] MoodKeys = new[]
         {
             "HEROISCH","BEDROHLICH","AGGRESSIV","SPANNEND","DÜSTER","TRIUMPHIEREND",

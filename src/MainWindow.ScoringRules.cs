@@ -109,7 +109,7 @@ namespace BrimeNex
                     searchText.Contains("expression");
 
                 /*
-                Dein eigentliches Ziel:
+                Ziel dieses Zweigs:
 
                 kinematisch
                 gross
@@ -501,7 +501,7 @@ namespace BrimeNex
             }
             if (gruppe.Equals("Percussion", StringComparison.OrdinalIgnoreCase))
             {
-                // Unlike the check at 458, this uses Contains, so "extrem dicht" also triggers the
+                // Unlike the density check above, this uses Contains, so "extrem dicht" also triggers the
                 // percussion bonus.
                 if (dichteUi.Contains("dicht") || _ausgewaehlteBewegung.Equals("Wuchtig", StringComparison.OrdinalIgnoreCase))
                 {
@@ -653,7 +653,7 @@ namespace BrimeNex
                         (bonusMehrere * 2),
                         0);
 
-                var item = new LibraryScoreResult
+                results.Add(new LibraryScoreResult
                 {
                     LibraryID = grp.Key.LibraryID,
                     LibraryName = grp.Key.LibraryName,
@@ -680,9 +680,7 @@ namespace BrimeNex
                         GetScoreRecommendation(
                             libraryScore
                         )
-                };
-
-                results.Add(item);
+                });
             }
 
             // The tie-breakers keep the order deterministic: score, then best patch, then name

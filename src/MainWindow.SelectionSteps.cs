@@ -343,7 +343,7 @@ namespace BrimeNex
             // The BPM range is derived only from the exact button Tag text (case-sensitive). A Tag
             // outside these four, for example "langsam", gives an empty range, and the summaries
             // then show "Tempo: langsam ()".
-            string bpm = _ausgewaehltesTempo switch
+            _ausgewaehlterBpmBereich = _ausgewaehltesTempo switch
             {
                 "Langsam" => "50–75 BPM",
                 "Moderat" => "76–105 BPM",
@@ -351,8 +351,6 @@ namespace BrimeNex
                 "Sehr schnell" => "141–180 BPM",
                 _ => string.Empty
             };
-
-            _ausgewaehlterBpmBereich = bpm;
 
             txtTempoSelection.Text =
                 $"Musikrichtung: {_ausgewaehlteMusikrichtung}   •   " +

@@ -22,7 +22,6 @@ namespace BrimeNex
             var music = (_ausgewaehlteMusikrichtung ?? string.Empty).Trim();
             var effect = (_ausgewaehlteWirkung ?? string.Empty).Trim();
             var size = (_ausgewaehlteGroesse ?? string.Empty).Trim();
-            var movement = (_ausgewaehlteBewegung ?? string.Empty).Trim();
             var density = (_ausgewaehlteDichte ?? string.Empty).Trim();
 
             var suggestions = new List<string>();

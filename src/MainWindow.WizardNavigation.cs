@@ -161,7 +161,7 @@ namespace BrimeNex
             MotionView.Visibility = Visibility.Visible;
             // Deferred to Background priority so the motion view is visible and laid out before
             // its texts are relocalized; a direct call would run before the view has rendered.
-            Dispatcher.BeginInvoke(new Action(RefreshMotionLanguage), System.Windows.Threading.DispatcherPriority.Background);
+            Dispatcher.BeginInvoke(RefreshMotionLanguage, System.Windows.Threading.DispatcherPriority.Background);
 
             txtMotionSelection.Text =
                 $"Musikrichtung: {_ausgewaehlteMusikrichtung}   •   " +
@@ -269,7 +269,7 @@ namespace BrimeNex
             SizeView.Visibility = Visibility.Collapsed;
 
             MotionView.Visibility = Visibility.Visible;
-            Dispatcher.BeginInvoke(new Action(RefreshMotionLanguage), System.Windows.Threading.DispatcherPriority.Background);
+            Dispatcher.BeginInvoke(RefreshMotionLanguage, System.Windows.Threading.DispatcherPriority.Background);
 
             txtMotionSelection.Text =
                 $"Musikrichtung: {_ausgewaehlteMusikrichtung}   •   " +
