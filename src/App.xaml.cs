@@ -215,8 +215,8 @@ namespace BrimeNex
                 // Any failure lands in the catch and makes resuming return false.
                 foreach (string table in new[] { "tblLibraries", "tblPatches", "tblAttribute", "tblPatchAttribute", "tblMusikprofilGewichtung" })
                 { using var command = new System.Data.Odbc.OdbcCommand($"SELECT * FROM [{table}] WHERE 1=0", connection); using var reader = command.ExecuteReader(); }
-                using var count = new System.Data.Odbc.OdbcCommand("SELECT Count(*) FROM tblPatches", connection);
-                int matched = Convert.ToInt32(count.ExecuteScalar());
+                using var countCommand = new System.Data.Odbc.OdbcCommand("SELECT Count(*) FROM tblPatches", connection);
+                int matched = Convert.ToInt32(countCommand.ExecuteScalar());
                 // Resuming requires at least one patch and the exact count recorded in the state
                 // file. Otherwise Initialize falls back to the reference catalogue.
                 if (matched <= 0 || matched != state.RootElement.GetProperty("MatchedPatches").GetInt32()) return false;

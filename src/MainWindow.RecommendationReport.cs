@@ -256,7 +256,7 @@ namespace BrimeNex
                     sb.AppendLine(group.ToUpperInvariant());
                     sb.AppendLine("------------------------------------------------------------");
 
-                    List<BrimeNex.MainWindow.OrchestraPatchRecommendation> rawOrchestraRecommendations =
+                    List<OrchestraPatchRecommendation> rawOrchestraRecommendations =
                         patches
                             .Where(p => p.Instrumentengruppen.Contains(group))
                             .Select(p => new OrchestraPatchRecommendation
@@ -354,7 +354,7 @@ namespace BrimeNex
                     rankTop++;
                 }
 
-                string contentOnlyForTechnicalDetail = sb.ToString();
+                string reportText = sb.ToString();
 
                 // A failed desktop write is only traced. The returned report is unaffected, and
                 // the existing file, if any, is overwritten on each successful run.
@@ -379,7 +379,7 @@ namespace BrimeNex
                             _ausgewaehltesTempo + " (" + _ausgewaehlterBpmBereich + ") • " +
                             _ausgewaehlteDichte + System.Environment.NewLine +
                             new string('=', 90) + System.Environment.NewLine + System.Environment.NewLine +
-                            contentOnlyForTechnicalDetail;
+                            reportText;
 
                         System.IO.File.WriteAllText(desktopPath, fullOutput, System.Text.Encoding.UTF8);
                         WriteCrashTrace("Technische Detailausgabe geschrieben: " + desktopPath);
@@ -390,12 +390,8 @@ namespace BrimeNex
                     }
                 }
 
-                // This produces the same text as contentOnlyForTechnicalDetail, because nothing is
-                // appended to the builder in between.
-                string content = sb.ToString();
-
                 WriteCrashTrace("LoadDatabaseRecommendations ENDE erfolgreich.");
-                return content;
+                return reportText;
             }
             catch (Exception ex)
             {

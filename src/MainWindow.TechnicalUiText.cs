@@ -20,31 +20,31 @@ public partial class MainWindow
     private string TechnicalUiText(string source)
     {
         // A missing picker, selection or tag means German, so labels are left as they are.
-        var ui = (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
+        var language = (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
         // Keys must match the German label exactly and case-sensitively, including the trailing
         // double spaces and the leading dash. Callers must pass the same padded strings, and the
         // padding is kept in every translation. For "de", or any tag not listed, each arm falls
         // back to the German source.
         return source switch
         {
-            "TECHNISCHE AUSGABE" => ui == "en" ? "TECHNICAL OUTPUT" : ui == "fr" ? "SORTIE TECHNIQUE" : ui == "es" ? "SALIDA TÉCNICA" : ui == "it" ? "OUTPUT TECNICO" : source,
-            "ENGINE-DIAGNOSE" => ui == "en" ? "ENGINE DIAGNOSTICS" : ui == "fr" ? "DIAGNOSTIC MOTEUR" : ui == "es" ? "DIAGNÓSTICO DEL MOTOR" : ui == "it" ? "DIAGNOSTICA MOTORE" : source,
-            " – TECHNISCHE LIBRARY-ANALYSE" => ui == "en" ? " – TECHNICAL LIBRARY ANALYSIS" : ui == "fr" ? " – ANALYSE TECHNIQUE DES BIBLIOTHÈQUES" : ui == "es" ? " – ANÁLISIS TÉCNICO DE BIBLIOTECAS" : ui == "it" ? " – ANALISI TECNICA DELLE LIBRERIE" : source,
-        "Library für Library: echte Scores, Treffer, Patch-Auswahl und interne Diagnose des aktuellen Berechnungslaufs." => ui == "en" ? "Library by library: actual scores, matches, patch selection and internal diagnostics for the current run." :
-            ui == "fr" ? "Bibliothèque par bibliothèque : scores réels, correspondances, choix des patchs et diagnostic du calcul actuel." :
-            ui == "es" ? "Biblioteca por biblioteca: puntuaciones reales, coincidencias, selección de parches y diagnóstico interno del cálculo actual." :
-            ui == "it" ? "Libreria per libreria: punteggi reali, corrispondenze, selezione patch e diagnostica interna del calcolo attuale." : source,
-            "BESTER PATCH" => ui == "en" ? "BEST PATCH" : ui == "fr" ? "MEILLEUR PATCH" : ui == "es" ? "MEJOR PARCHE" : ui == "it" ? "PATCH MIGLIORE" : source,
-            "Passende Patches  " => ui == "en" ? "Matching patches  " : ui == "fr" ? "Patchs correspondants  " : ui == "es" ? "Parches compatibles  " : ui == "it" ? "Patch compatibili  " : source,
-            "Sehr gut  " => ui == "en" ? "Very good  " : ui == "fr" ? "Très bon  " : ui == "es" ? "Muy bueno  " : ui == "it" ? "Molto buono  " : source,
-            "Perfekt  " => ui == "en" ? "Perfect  " : ui == "fr" ? "Parfait  " : ui == "es" ? "Perfecto  " : ui == "it" ? "Perfetto  " : source,
-            "SEHR GUT GEEIGNET" => ui == "en" ? "HIGHLY SUITABLE" : ui == "fr" ? "TRÈS ADAPTÉ" : ui == "es" ? "MUY ADECUADO" : ui == "it" ? "MOLTO ADATTO" : source,
-            "GUT GEEIGNET" => ui == "en" ? "WELL SUITED" : ui == "fr" ? "BIEN ADAPTÉ" : ui == "es" ? "BIEN ADECUADO" : ui == "it" ? "BEN ADATTO" : source,
-            "PERFEKTE WAHL" => ui == "en" ? "PERFECT CHOICE" : ui == "fr" ? "CHOIX PARFAIT" : ui == "es" ? "ELECCIÓN PERFECTA" : ui == "it" ? "SCELTA PERFETTA" : source,
-            "GEEIGNET" => ui == "en" ? "SUITABLE" : ui == "fr" ? "ADAPTÉ" : ui == "es" ? "ADECUADO" : ui == "it" ? "ADATTO" : source,
-            "LibraryID " => ui == "en" ? "Library ID " : ui == "fr" ? "ID bibliothèque " : ui == "es" ? "ID biblioteca " : ui == "it" ? "ID libreria " : source,
-            "ROHDATEN" => ui == "en" ? "RAW DATA" : ui == "fr" ? "DONNÉES BRUTES" : ui == "es" ? "DATOS BRUTOS" : ui == "it" ? "DATI GREZZI" : source,
-            "Für diesen Lauf konnten keine Library-Diagnosekarten erzeugt werden." => ui == "en" ? "No library diagnostic cards could be generated for this run." : ui == "fr" ? "Aucune fiche de diagnostic de bibliothèque générée pour cette analyse." : ui == "es" ? "No se pudieron generar tarjetas de diagnóstico de bibliotecas para este análisis." : ui == "it" ? "Non è stato possibile generare schede diagnostiche delle librerie per questa analisi." : source,
+            "TECHNISCHE AUSGABE" => language == "en" ? "TECHNICAL OUTPUT" : language == "fr" ? "SORTIE TECHNIQUE" : language == "es" ? "SALIDA TÉCNICA" : language == "it" ? "OUTPUT TECNICO" : source,
+            "ENGINE-DIAGNOSE" => language == "en" ? "ENGINE DIAGNOSTICS" : language == "fr" ? "DIAGNOSTIC MOTEUR" : language == "es" ? "DIAGNÓSTICO DEL MOTOR" : language == "it" ? "DIAGNOSTICA MOTORE" : source,
+            " – TECHNISCHE LIBRARY-ANALYSE" => language == "en" ? " – TECHNICAL LIBRARY ANALYSIS" : language == "fr" ? " – ANALYSE TECHNIQUE DES BIBLIOTHÈQUES" : language == "es" ? " – ANÁLISIS TÉCNICO DE BIBLIOTECAS" : language == "it" ? " – ANALISI TECNICA DELLE LIBRERIE" : source,
+        "Library für Library: echte Scores, Treffer, Patch-Auswahl und interne Diagnose des aktuellen Berechnungslaufs." => language == "en" ? "Library by library: actual scores, matches, patch selection and internal diagnostics for the current run." :
+            language == "fr" ? "Bibliothèque par bibliothèque : scores réels, correspondances, choix des patchs et diagnostic du calcul actuel." :
+            language == "es" ? "Biblioteca por biblioteca: puntuaciones reales, coincidencias, selección de parches y diagnóstico interno del cálculo actual." :
+            language == "it" ? "Libreria per libreria: punteggi reali, corrispondenze, selezione patch e diagnostica interna del calcolo attuale." : source,
+            "BESTER PATCH" => language == "en" ? "BEST PATCH" : language == "fr" ? "MEILLEUR PATCH" : language == "es" ? "MEJOR PARCHE" : language == "it" ? "PATCH MIGLIORE" : source,
+            "Passende Patches  " => language == "en" ? "Matching patches  " : language == "fr" ? "Patchs correspondants  " : language == "es" ? "Parches compatibles  " : language == "it" ? "Patch compatibili  " : source,
+            "Sehr gut  " => language == "en" ? "Very good  " : language == "fr" ? "Très bon  " : language == "es" ? "Muy bueno  " : language == "it" ? "Molto buono  " : source,
+            "Perfekt  " => language == "en" ? "Perfect  " : language == "fr" ? "Parfait  " : language == "es" ? "Perfecto  " : language == "it" ? "Perfetto  " : source,
+            "SEHR GUT GEEIGNET" => language == "en" ? "HIGHLY SUITABLE" : language == "fr" ? "TRÈS ADAPTÉ" : language == "es" ? "MUY ADECUADO" : language == "it" ? "MOLTO ADATTO" : source,
+            "GUT GEEIGNET" => language == "en" ? "WELL SUITED" : language == "fr" ? "BIEN ADAPTÉ" : language == "es" ? "BIEN ADECUADO" : language == "it" ? "BEN ADATTO" : source,
+            "PERFEKTE WAHL" => language == "en" ? "PERFECT CHOICE" : language == "fr" ? "CHOIX PARFAIT" : language == "es" ? "ELECCIÓN PERFECTA" : language == "it" ? "SCELTA PERFETTA" : source,
+            "GEEIGNET" => language == "en" ? "SUITABLE" : language == "fr" ? "ADAPTÉ" : language == "es" ? "ADECUADO" : language == "it" ? "ADATTO" : source,
+            "LibraryID " => language == "en" ? "Library ID " : language == "fr" ? "ID bibliothèque " : language == "es" ? "ID biblioteca " : language == "it" ? "ID libreria " : source,
+            "ROHDATEN" => language == "en" ? "RAW DATA" : language == "fr" ? "DONNÉES BRUTES" : language == "es" ? "DATOS BRUTOS" : language == "it" ? "DATI GREZZI" : source,
+            "Für diesen Lauf konnten keine Library-Diagnosekarten erzeugt werden." => language == "en" ? "No library diagnostic cards could be generated for this run." : language == "fr" ? "Aucune fiche de diagnostic de bibliothèque générée pour cette analyse." : language == "es" ? "No se pudieron generar tarjetas de diagnóstico de bibliotecas para este análisis." : language == "it" ? "Non è stato possibile generare schede diagnostiche delle librerie per questa analisi." : source,
             _ => source
         };
     }
@@ -52,9 +52,9 @@ public partial class MainWindow
     private string ResultProfileValue(string value)
     {
         // Same fallback as for the labels: no picker, selection or tag means German.
-        var ui = (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
+        var language = (LanguagePicker?.SelectedItem as ComboBoxItem)?.Tag?.ToString() ?? "de";
         // German needs no lookup. Null, empty or whitespace values are returned as they are.
-        if (ui == "de" || string.IsNullOrWhiteSpace(value)) return value;
+        if (language == "de" || string.IsNullOrWhiteSpace(value)) return value;
 
         // This list and every row in translations are parallel arrays: entry i of a row translates
         // source[i]. Inserting, removing or reordering a term means changing all five arrays at
@@ -77,7 +77,7 @@ public partial class MainWindow
         };
         // Any tag other than "en", "fr" or "es" selects the Italian column, so a newly added
         // language also gets Italian until this mapping is extended.
-        var index = ui == "en" ? 0 : ui == "fr" ? 1 : ui == "es" ? 2 : 3;
+        var index = language == "en" ? 0 : language == "fr" ? 1 : language == "es" ? 2 : 3;
         // The match ignores case but is otherwise exact, so "groß" also finds "Groß". The first
         // match wins.
         for (var i = 0; i < source.Length; i++)

@@ -108,8 +108,6 @@ internal static class LibraryInventoryService
             throw new InvalidOperationException($"{report.FoundPatches:N0} Patch-Dateien gefunden, aber keine eindeutige Zuordnung zum Referenzkatalog. Bitte Quellen und Referenzdatenbank prüfen. Der bisherige Bestand bleibt erhalten.");
         }
 
-        report.MatchedPatches = installed.Count;
-        report.MatchedLibraries = installed.Values.Select(x => x.Catalog.LibraryId).Distinct().Count();
         Directory.CreateDirectory(dataDirectory);
         // A unique file name per run means CreateNew cannot collide with an earlier or parallel
         // inventory file.
@@ -410,10 +408,10 @@ internal static class LibraryInventoryService
             }
         });
 
-        using var write = new OdbcCommand("SELECT Count(*) FROM tblPatches", connection) { CommandTimeout = 0 };
+        using var countCommand = new OdbcCommand("SELECT Count(*) FROM tblPatches", connection) { CommandTimeout = 0 };
         // A mismatch, such as a catalog patch that was never deleted, aborts the run, and the
         // caller then deletes the file.
-        if (Convert.ToInt32(write.ExecuteScalar()) != installed.Length)
+        if (Convert.ToInt32(countCommand.ExecuteScalar()) != installed.Length)
         {
             throw new InvalidOperationException("Die Bestandsprüfung stimmt nicht mit dem Scan überein.");
         }
